@@ -1,0 +1,19 @@
+using System;
+
+namespace ClassesUsb
+{
+   /// <summary>
+   /// Single-byte request; only the command code is sent.
+   /// </summary>
+   public class GetRFTAlarmRequest : SerializedStuct
+   {
+      [Serializer.w(Serializer.q.Byte)]
+      public byte Command
+      {
+         get
+         {
+            return 73;
+         }
+      }
+   }
+}
