@@ -593,3 +593,36 @@ internal static class PsdCapabilities
         return UiPsdIssueText.GetUserMessage(code);
     }
 }
+
+internal static class PsdZipDecoder
+{
+    /// <summary>
+    /// Inflates a zlib stream (2-byte header, deflate data, Adler-32) into exactly expected bytes
+    /// of destination. Data that is not zlib, or that inflates to fewer bytes, throws
+    /// LayerDecodeFailed; bytes past expected are ignored.
+    /// </summary>
+    public static void DecompressZlib(byte[] source, int offset, int length, byte[] destination, int expected)
+    {
+        try
+        {
+            using (var zlib = new ZLibStream(new MemoryStream(source, offset, length), CompressionMode.Decompress))
+            {
+                int filled = 0;
+                while (filled < expected)
+                {
+                    int read = zlib.Read(destination, filled, expected - filled);
+                    if (read <= 0)
+                    {
+                        throw new PsdFormatException(UiPsdIssueCode.LayerDecodeFailed,
+                            "ZIP data inflated to " + filled + " bytes, expected " + expected + ".");
+                    }
+                    filled += read;
+                }
+            }
+        }
+        catch (InvalidDataException ex)
+        {
+            throw new PsdFormatException(UiPsdIssueCode.LayerDecodeFailed, "ZIP data is invalid: " + ex.Message);
+        }
+    }
+}
