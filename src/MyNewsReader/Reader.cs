@@ -302,6 +302,10 @@ private void InitializeComponent()
 			 * and an URI to this HTML page is returned to this method, which sets the
 			 * browser control's content to that URI.
 			 */
+			// Mono raises AfterSelect with no node when the selected node is removed, as Delete
+			// does; there is then nothing to show.
+			if( e.Node == null )
+				return;
 			MostRecentlySelectedNode = e.Node.Text;
 
 			// Lookup is by the node's label, so two feeds with the same display name cannot be
