@@ -40,8 +40,7 @@ namespace MyNewsReader
 		 */
 		public void RestoreExecutionState()
 		{
-			if( !ReadConfig( Path.Combine( StartupPath, ExecutionStateFile ) ) )
-				NewsFeeds.Clear();
+			ReadConfig( Path.Combine( StartupPath, ExecutionStateFile ) );
 		}
 
 		public void AddNode( string url, string displayName )
