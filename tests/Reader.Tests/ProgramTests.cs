@@ -36,11 +36,12 @@ public class ProgramTests : IDisposable
         }
     }
 
-    internal (int Exit, string Out, string Error, string OutDir, JsonElement Json) Export(PsdBuilder psd)
+    /// <summary>Writes the file into dir, exports it to dir/out and reads document.json back.</summary>
+    internal static (int Exit, string Out, string Error, string OutDir, JsonElement Json) Export(string dir, byte[] file, bool psb = false)
     {
-        string input = Path.Combine(_dir, psd.Psb ? "in.psb" : "in.psd");
-        File.WriteAllBytes(input, psd.Build());
-        string output = Path.Combine(_dir, "out");
+        string input = Path.Combine(dir, psb ? "in.psb" : "in.psd");
+        File.WriteAllBytes(input, file);
+        string output = Path.Combine(dir, "out");
         var (exit, stdout, stderr) = Run(input, output);
         string json = Path.Combine(output, "document.json");
         return (exit, stdout, stderr, output, File.Exists(json) ? JsonDocument.Parse(File.ReadAllText(json)).RootElement : default);
@@ -171,7 +172,7 @@ public class ProgramTests : IDisposable
         psd.Pixel("Hidden", 5, 8, 8, 2, 2, hidden).Flags = 2;
         psd.Marker("Panel", 6, 1);
 
-        var (exit, stdout, _, output, json) = Export(psd);
+        var (exit, stdout, _, output, json) = Export(_dir, psd.Build(), psd.Psb);
 
         Assert.Equal(0, exit);
         Assert.Equal("完成：4 张图片", stdout.Trim());
@@ -204,7 +205,7 @@ public class ProgramTests : IDisposable
         psd.Pixel("Star", 1, 0, 0, 6, 6, PsdBuilder.Gradient(6, 6));
         psd.Pixel("Star copy", 2, 8, 8, 6, 6, PsdBuilder.Gradient(6, 6), compression: 2);
 
-        var (exit, stdout, _, output, json) = Export(psd);
+        var (exit, stdout, _, output, json) = Export(_dir, psd.Build(), psd.Psb);
 
         Assert.Equal(0, exit);
         Assert.Equal("完成：1 张图片", stdout.Trim());
@@ -226,10 +227,7 @@ public class ProgramTests : IDisposable
         // Corrupt the zlib header of the broken layer's first channel so that it cannot inflate.
         int zip = FindLast(bytes, new byte[] { 0, 2, 0x78 });
         bytes[zip + 2] = 0x00;
-        string input = Path.Combine(_dir, "in.psd");
-        File.WriteAllBytes(input, bytes);
-        var (exit, _, _) = Run(input, Path.Combine(_dir, "out"));
-        var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(_dir, "out", "document.json"))).RootElement;
+        var (exit, _, _, _, json) = Export(_dir, bytes);
 
         Assert.Equal(0, exit);
         var layers = json.GetProperty("Layers");
@@ -262,7 +260,7 @@ public class ProgramTests : IDisposable
         psd.Pixel("Wide", 1, 2, 3, 7, 5, planes, compression: 1);
         psd.Pixel("Raw", 2, 0, 0, 3, 3, PsdBuilder.Solid(3, 3, 4, 5, 6));
 
-        var (exit, _, _, output, json) = Export(psd);
+        var (exit, _, _, output, json) = Export(_dir, psd.Build(), psd.Psb);
 
         Assert.Equal(0, exit);
         Assert.Equal(2, json.GetProperty("Layers").GetArrayLength());

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Text.Json;
 using UiWorkbench.PsdReader;
 using Xunit;
 
@@ -77,11 +76,10 @@ public class RulesTests : IDisposable
         psd.Pixel("x_7", 2, 0, 0, 2, 2, PsdBuilder.Solid(2, 2, 0, 10, 0));
         psd.Pixel("X", 7, 0, 0, 2, 2, PsdBuilder.Solid(2, 2, 0, 0, 10));
         psd.Pixel("a:b", 8, 0, 0, 2, 2, PsdBuilder.Solid(2, 2, 90, 90, 0));
-        string input = Path.Combine(_dir, "in.psd");
-        File.WriteAllBytes(input, psd.Build());
+        var (exit, _, _, _, json) = ProgramTests.Export(_dir, psd.Build());
 
-        Assert.Equal(0, ProgramTests.Run(input, Path.Combine(_dir, "out")).Exit);
-        var layers = JsonDocument.Parse(File.ReadAllText(Path.Combine(_dir, "out", "document.json"))).RootElement.GetProperty("Layers");
+        Assert.Equal(0, exit);
+        var layers = json.GetProperty("Layers");
         Assert.Equal(new[] { "x.png", "x_7.png", "X_7_2.png", "a_b.png" },
             layers.EnumerateArray().Select(l => l.GetProperty("Image").GetString()));
     }
@@ -98,14 +96,11 @@ public class RulesTests : IDisposable
         psd.Pixel("Small", 1, 0, 0, 8, 8, small);
         psd.Pixel("Large", 2, 0, 0, 16, 16, large);
         psd.Pixel("Other", 3, 0, 0, 8, 8, PsdBuilder.Solid(8, 8, 255, 255, 255));
-        string input = Path.Combine(_dir, "in.psd");
-        File.WriteAllBytes(input, psd.Build());
-
-        var (exit, output, _) = ProgramTests.Run(input, Path.Combine(_dir, "out"));
+        var (exit, output, _, _, json) = ProgramTests.Export(_dir, psd.Build());
 
         Assert.Equal(0, exit);
         Assert.Equal("完成：2 张图片", output.Trim());
-        var layers = JsonDocument.Parse(File.ReadAllText(Path.Combine(_dir, "out", "document.json"))).RootElement.GetProperty("Layers");
+        var layers = json.GetProperty("Layers");
         Assert.Equal(new[] { "Small.png", "Small.png", "Other.png" },
             layers.EnumerateArray().Select(l => l.GetProperty("Image").GetString()));
 

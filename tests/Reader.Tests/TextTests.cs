@@ -103,11 +103,10 @@ public class TextTests : IDisposable
     {
         var psd = new PsdBuilder();
         psd.Pixel("Title", 1, 0, 0, 4, 2, PsdBuilder.Solid(4, 2, 1, 2, 3)).Blocks.Add(("TySh", tySh));
-        string input = Path.Combine(_dir, "in.psd");
-        File.WriteAllBytes(input, psd.Build());
-        exit = ProgramTests.Run(input, Path.Combine(_dir, "out")).Exit;
-        Assert.Equal(new[] { "document.json" }, Directory.GetFiles(Path.Combine(_dir, "out")).Select(Path.GetFileName));
-        return JsonDocument.Parse(File.ReadAllText(Path.Combine(_dir, "out", "document.json"))).RootElement;
+        var result = ProgramTests.Export(_dir, psd.Build());
+        exit = result.Exit;
+        Assert.Equal(new[] { "document.json" }, Directory.GetFiles(result.OutDir).Select(Path.GetFileName));
+        return result.Json;
     }
 
     [Fact]
