@@ -170,7 +170,7 @@ public class ProgramTests : IDisposable
         psd.Pixel("Icon", 3, 1, 2, 4, 3, first, compression: 1);
         psd.Pixel("Icon", 4, 6, 6, 5, 2, second, compression: 1);
         psd.Pixel("Hidden", 5, 8, 8, 2, 2, hidden).Flags = 2;
-        psd.Marker("Panel", 6, 1);
+        psd.Marker("Panel", 6, 1).Flags = 2;
 
         var (exit, stdout, _, output, json) = Export(_dir, psd.Build(), psd.Psb);
 
@@ -183,6 +183,9 @@ public class ProgramTests : IDisposable
         var group = layers[1];
         Assert.Equal("Panel", group.GetProperty("Name").GetString());
         Assert.Equal("Group", group.GetProperty("Kind").GetString());
+        // The group is the named folder record (lsct 1), with its own id and hidden flag.
+        Assert.Equal(6, group.GetProperty("Id").GetInt32());
+        Assert.False(group.GetProperty("Visible").GetBoolean());
         Assert.Equal(JsonValueKind.Null, group.GetProperty("Image").ValueKind);
         var children = group.GetProperty("Children");
         Assert.Equal(new[] { "Icon.png", "Icon_4.png", "Hidden.png" },

@@ -436,13 +436,13 @@ internal static class PsdCapabilities
 
     public static bool IsGroup(PsdRawLayer raw)
     {
-        // Only an actual section-divider tag marks a group.
-        return raw.SectionDividerType == 3;
+        // Only an open or closed folder section tag marks a group.
+        return raw.SectionDividerType == 1 || raw.SectionDividerType == 2;
     }
 
     public static bool IsFolderDivider(PsdRawLayer raw)
     {
-        return raw.SectionDividerType == 1 || raw.SectionDividerType == 2;
+        return raw.SectionDividerType == 3;
     }
 
     /// <summary>

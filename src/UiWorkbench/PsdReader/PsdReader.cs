@@ -504,9 +504,10 @@ namespace UiWorkbench.PsdReader
     }
 
     /// <summary>
-    /// Builds the hierarchy from flat records: a group node opens a level, a divider record closes
-    /// the innermost open level, and every other node joins the innermost open group, or the roots
-    /// if none is open.
+    /// Builds the hierarchy from flat records, walked from the last (topmost) to the first, since a
+    /// group's folder record follows its children and their divider: a group node opens a level,
+    /// a divider record closes the innermost open level, and every other node joins the innermost
+    /// open group, or the roots if none is open, in front of the nodes already there.
     /// </summary>
     internal static class PsdLayerTreeBuilder
     {
@@ -528,7 +529,7 @@ namespace UiWorkbench.PsdReader
         {
             List<UiPsdLayer> roots = new List<UiPsdLayer>();
             List<UiPsdLayer> groupStack = new List<UiPsdLayer>();
-            for (int index = 0; index < rawLayers.Count; index++)
+            for (int index = rawLayers.Count - 1; index >= 0; index--)
             {
                 PsdRawLayer raw = rawLayers[index];
                 UiPsdLayer node = nodes[index];
@@ -536,7 +537,7 @@ namespace UiWorkbench.PsdReader
                 // A divider with no open group is dropped without error.
                 if (PsdCapabilities.IsFolderDivider(raw))
                 {
-                    // Divider closes the innermost open group; its own name is usually the group name.
+                    // Divider closes the innermost open group; its own name is usually a placeholder.
                     if (groupStack.Count > 0)
                     {
                         UiPsdLayer group = groupStack[groupStack.Count - 1];
@@ -559,19 +560,19 @@ namespace UiWorkbench.PsdReader
                 if (groupStack.Count > 0)
                 {
                     UiPsdLayer parent = groupStack[groupStack.Count - 1];
-                    parent.MutableChildren.Add(node);
+                    parent.MutableChildren.Insert(0, node);
                     // ParentLayerId comes from the parent's lyid value, not from its record index.
                     node.ParentLayerId = parent.LayerId;
                 }
                 else
                 {
-                    roots.Add(node);
+                    roots.Insert(0, node);
                 }
 
                 if (node.Kind == UiPsdLayerKind.Group)
                 {
                     // A group past MaxGroupDepth is still placed as a child but is not pushed; the
-                    // layers after it join the enclosing group, which flattens that level.
+                    // layers beneath it join the enclosing group, which flattens that level.
                     if (groupStack.Count + 1 > options.MaxGroupDepth)
                     {
                         // issues may be null; the depth limit is then applied without a report.
