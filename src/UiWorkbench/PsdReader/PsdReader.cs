@@ -60,7 +60,7 @@ namespace UiWorkbench.PsdReader
             // channel as holding the merged image's transparency, and its absolute value is the
             // count.
             bool negative = rawCount < 0;
-            int count = Math.Abs(rawCount);
+            int count = Math.Abs((int)rawCount);
             if (count > options.MaxLayerCount)
             {
                 throw new PsdFormatException(UiPsdIssueCode.ResourceLimitExceeded,
@@ -100,8 +100,9 @@ namespace UiWorkbench.PsdReader
                 for (int channelIndex = 0; channelIndex < layer.Channels.Count; channelIndex++)
                 {
                     PsdRawChannel channel = layer.Channels[channelIndex];
-                    // Length must fit an int because PayloadLength is stored as one.
-                    if (channel.Length < 0 || channel.Length > int.MaxValue)
+                    // Length must fit an int because PayloadLength is stored as one, and a non-empty
+                    // block holds at least its 2-byte compression code.
+                    if (channel.Length < 0 || channel.Length == 1 || channel.Length > int.MaxValue)
                     {
                         throw new PsdFormatException(UiPsdIssueCode.InvalidChannelData, "Channel length out of range.");
                     }
@@ -109,7 +110,7 @@ namespace UiWorkbench.PsdReader
                     {
                         continue;
                     }
-                    if (cursor + channel.Length > sectionEnd + 1)
+                    if (cursor + channel.Length > sectionEnd)
                     {
                         throw new PsdFormatException(UiPsdIssueCode.TruncatedOrCorruptFile,
                             "Channel data of layer " + layer.LayerId + " exceeds the layer info section.");
