@@ -200,23 +200,33 @@ namespace MyNewsReader
 			// resource specified by url, and show the preview
 			// in the RTF control.
 
-			StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.ASCII);
+			StreamReader sr = null;
+			try
+			{
+				sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
 
-			MnrBusinessLogic logic = new MnrBusinessLogic( System.Windows.Forms.Application.StartupPath );
+				MnrBusinessLogic logic = new MnrBusinessLogic( System.Windows.Forms.Application.StartupPath );
 
-			// If Preview throws, neither the reader nor the response is closed and the wait cursor
-			// stays, because nothing here catches it.
-			PreviewBox.Text = logic.Preview( sr );
+				PreviewBox.Text = logic.Preview( sr );
+			}
+			catch (Exception exc)
+			{
+				// A feed that breaks off while it is read is reported like a failed request.
+				MyEventLog.Logging.Write( exc.Message );
+				PreviewBox.Text = "HTTP Request/Response Error!" + exc.Message;
+			}
+			finally
+			{
+				// Stream: Close, Flush, Dispose equivalent
+				if( sr != null )
+					sr.Close();
 
-			// Stream: Close, Flush, Dispose equivalent
-			if( sr != null )
-				sr.Close();
+				// HttpWebResponse: Close, Flush, Dispose equivalent
+				if( response != null )
+					response.Close();
 
-			// HttpWebResponse: Close, Flush, Dispose equivalent
-			if( response != null )
-				response.Close();
-
-			this.Cursor = Cursors.Default;
+				this.Cursor = Cursors.Default;
+			}
 		}
 		
 		private void Cancel_Click(object sender, System.EventArgs e)

@@ -143,6 +143,7 @@ private void InitializeComponent()
 			this.treeViewNewsFeed.Size = new System.Drawing.Size(152, 449);
 			this.treeViewNewsFeed.TabIndex = 0;
 			this.treeViewNewsFeed.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.treeViewNewsFeed_AfterSelect);
+			this.treeViewNewsFeed.MouseDown += new System.Windows.Forms.MouseEventHandler(this.treeViewNewsFeed_MouseDown);
 			// 
 			// contextMenu1
 			// 
@@ -265,6 +266,7 @@ private void InitializeComponent()
 			dlg.ShowDialog();
 			string url = dlg.GetNewsFeedUrl();
 			string displayName = dlg.GetDisplayNameUrl();
+			dlg.Dispose();
 
 			/*
 			 * Both the url and the displayName strings must have been provided
@@ -352,7 +354,8 @@ private void InitializeComponent()
 			/*
 			 * Display the Dialog
 			 */
-			chooser.ShowDialog();
+			if( chooser.ShowDialog() != DialogResult.OK )
+				return;
 			if( !Blogic.SaveConfig( chooser.FileName ) )
 			{
 				MessageBox.Show( "Unable to Save Config", "MyNewsReader");
@@ -392,7 +395,8 @@ private void InitializeComponent()
 			/*
 			 * Display the Dialog
 			 */
-			chooser.ShowDialog();
+			if( chooser.ShowDialog() != DialogResult.OK )
+				return;
 			if( !Blogic.LoadConfig( chooser.FileName ) )
 			{
 				MessageBox.Show( "Unable to Load Config", "MyNewsReader");
@@ -455,6 +459,7 @@ private void InitializeComponent()
 			 * corresponds to the displayed label in the user interface.
 			 */
 			Blogic.RemoveNode( MostRecentlySelectedNode );
+			MostRecentlySelectedNode = null;
 
 			/*
 			 * Then update the user interface to reflect the new list of news
@@ -465,9 +470,20 @@ private void InitializeComponent()
 
 		private void menuItemDeleteMM_Click(object sender, System.EventArgs e)
 		{
-			// The main menu Delete shares the context menu handler so both remove the same
-			// remembered feed.
+			// The main menu Delete removes the selected feed, through the context menu handler.
+			MostRecentlySelectedNode = treeViewNewsFeed.SelectedNode == null ? null : treeViewNewsFeed.SelectedNode.Text;
 			this.menuItemDelete_Click( sender, e );
+		}
+
+		private void treeViewNewsFeed_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			// The context menu's Delete removes the feed under the right click, or none when the
+			// click is on no feed.
+			if( e.Button == MouseButtons.Right )
+			{
+				TreeNode node = treeViewNewsFeed.GetNodeAt( e.X, e.Y );
+				MostRecentlySelectedNode = node == null ? null : node.Text;
+			}
 		}
 	}//class Reader
 }//namespace MyNewsReader

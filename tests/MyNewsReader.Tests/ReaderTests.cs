@@ -111,34 +111,40 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
-    public void DeleteRemovesTheSelectedFeedAndTheProgramGoesOn()
+    public void DeleteRemovesTheRightClickedOrSelectedFeedAndTheProgramGoesOn()
     {
         string alpha = _server.Add("alpha", "Alpha News", "A");
         string beta = _server.Add("beta", "Beta News", "B");
         Reader reader = Start(alpha, "Alpha", beta, "Beta", alpha, "Gamma");
         Select(reader, "Beta");
 
-        // Right-click Alpha and choose Delete: the feed last selected goes, and the tree's mouse-up
-        // that follows finds its node gone.
+        // Right-click Alpha and choose Delete: Alpha goes, not the selected Beta, and the tree's
+        // mouse-up that follows finds its node gone.
         TreeView tree = Ui.Field<TreeView>(reader, "treeViewNewsFeed");
         var right = new MouseEventArgs(MouseButtons.Right, 1, tree.Nodes[0].Bounds.X + 2, tree.Nodes[0].Bounds.Y + 2, 0);
         Ui.Invoke(tree, "OnMouseDown", right);
         Ui.Click(reader, "menuItemDelete_Click");
         Ui.Invoke(tree, "OnMouseUp", right);
         Application.DoEvents();
-        Assert.Equal(new[] { "Alpha", "Gamma" }, Ui.Tree(reader));
+        Assert.Equal(new[] { "Beta", "Gamma" }, Ui.Tree(reader));
 
         Select(reader, "Gamma");
         Ui.Click(reader, "menuItemDeleteMM_Click");
         Application.DoEvents();
-        Assert.Equal(new[] { "Alpha" }, Ui.Tree(reader));
-        Assert.Equal(new[] { "Alpha" }, Ui.Tree(Start()));
+        Assert.Equal(new[] { "Beta" }, Ui.Tree(reader));
+        Assert.Equal(new[] { "Beta" }, Ui.Tree(Start()));
     }
 
     [Fact]
     public void SaveThenLoadConfigurationRestoresTheList()
     {
         Reader reader = Start("http://127.0.0.1:9/a.xml", "Alpha", "http://127.0.0.1:9/b.xml", "Beta");
+        // Cancel writes nothing, not even the dialog's preset "Default.mnr".
+        File.Delete("Default.mnr");
+        Ui.AnswerFileDialog(null);
+        Ui.Click(reader, "menuSaveConfiguration_Click");
+        Assert.False(File.Exists("Default.mnr"));
+
         string file = Path.Combine(_dir, "feeds.mnr");
         Ui.AnswerFileDialog(file);
         Ui.Click(reader, "menuSaveConfiguration_Click");
@@ -155,15 +161,13 @@ public class ReaderTests : IDisposable
         Assert.Equal(new[] { "Alpha", "Beta" }, Ui.Tree(Start()));
     }
 
-    /// <summary>The open dialog only takes a file that exists: cancelling it leaves no file name.</summary>
     [Theory]
-    [InlineData(null)]
     [InlineData("<MyNewsReader><NewsFeed>")]
     [InlineData("<Other/>")]
-    public void LoadOfAMissingOrBrokenFileSaysSoAndKeepsTheList(string content)
+    public void LoadOfABrokenFileSaysSoAndKeepsTheList(string content)
     {
-        string file = null;
-        if (content != null) File.WriteAllText(file = Path.Combine(_dir, "feeds.mnr"), content);
+        string file = Path.Combine(_dir, "feeds.mnr");
+        File.WriteAllText(file, content);
         Reader reader = Start("http://127.0.0.1:9/a.xml", "Alpha");
         Ui.AnswerFileDialog(file);
         Func<string> message = Ui.AnswerMessageBox();
@@ -187,7 +191,7 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
-    public void PreviewAgainstAClosedPortShowsTheErrorAndLogsIt()
+    public void PreviewAgainstAClosedPortOrABrokenFeedShowsTheErrorAndLogsIt()
     {
         string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MyNewsReader.log");
         File.Delete(log);
@@ -195,17 +199,35 @@ public class ReaderTests : IDisposable
         probe.Start();
         int closedPort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        // This one answers with a chunked body that breaks off after its first chunk.
+        var broken = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        broken.Start();
+        new System.Threading.Thread(() =>
+        {
+            using (var client = broken.AcceptTcpClient())
+            {
+                var stream = client.GetStream();
+                stream.Read(new byte[4096], 0, 4096);
+                byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n5\r\n<rss>\r\nZZ\r\n");
+                stream.Write(reply, 0, reply.Length);
+            }
+            broken.Stop();
+        }) { IsBackground = true }.Start();
 
         using (var dialog = new AddNewsFeed())
         {
             dialog.Show();
-            Ui.Field<TextBox>(dialog, "NewsFeedUrl").Text = "127.0.0.1:" + closedPort + "/feed.xml";
-            Ui.Field<Button>(dialog, "Preview").PerformClick();
+            foreach (int port in new[] { closedPort, ((System.Net.IPEndPoint)broken.LocalEndpoint).Port })
+            {
+                Ui.Field<TextBox>(dialog, "NewsFeedUrl").Text = "127.0.0.1:" + port + "/feed.xml";
+                Ui.Field<Button>(dialog, "Preview").PerformClick();
 
-            string shown = Ui.Field<RichTextBox>(dialog, "PreviewBox").Text;
-            Assert.StartsWith("HTTP Request/Response Error!", shown);
-            string error = shown.Substring("HTTP Request/Response Error!".Length);
-            Assert.Contains(error, File.ReadAllText(log));
+                string shown = Ui.Field<RichTextBox>(dialog, "PreviewBox").Text;
+                Assert.StartsWith("HTTP Request/Response Error!", shown);
+                string error = shown.Substring("HTTP Request/Response Error!".Length);
+                Assert.Contains(error, File.ReadAllText(log));
+                Assert.Equal(Cursors.Default, dialog.Cursor);
+            }
         }
     }
 }
