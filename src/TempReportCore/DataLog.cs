@@ -201,7 +201,7 @@ namespace TempReportCore
                         message = new SpecialMessage();
                         byte fllb = reader.ReadByte();
                         // A zero right after the header means an empty special message; callers
-                        // that index message[0] on it will throw.
+                        // check its length before they index message[0].
                         if (fllb == 0)
                         {
                             yield return message;
@@ -657,7 +657,8 @@ namespace TempReportCore
             foreach (Message message in getMessages(data))
             {
                 cnt++;
-                if (message is SpecialMessage)
+                // An empty special message has no type byte and carries nothing, so it is skipped.
+                if (message is SpecialMessage && message.Count > 0)
                 {
                     if (message[0] == (byte)DataLogMessageType_e.Logger_Tag)
                     {

@@ -67,7 +67,7 @@ namespace TempReportCore
                         // Must match the parse format above, e.g. 5 March 2024 14:07:09 becomes
                         // "05/03/2024 14:07:09"; a different format would fail to parse next time
                         // and always overwrite.
-                        var value = lastMeasurementDate.Value.ToString("dd/MM/yyyy HH:mm:ss");
+                        var value = lastMeasurementDate.Value.ToString("dd/MM/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         Database.setLogsParameter(serialNumber, logId, "LastMeasurement", value);
                     }
                 }

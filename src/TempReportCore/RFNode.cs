@@ -1092,7 +1092,8 @@ namespace TempReportCore
 			                                BatchFields.FLD_ALIEN_AR_RD,      
 			                                BatchFields.FLD_PASS0_AR_RD,      
 			                                BatchFields.FLD_PASS1_AR_RD,      
-			                                BatchFields.FLD_PASS2_AR_RD}; 
+			                                BatchFields.FLD_PASS2_AR_RD,
+			                                BatchFields.FLD_PASS3_AR_RD}; 
 
             AccessControl.Password homePass = AccessControl.getDomainAccess(AccessControl.ItemType.Logger, SerialNumber, AccessControl.Domain);
            

@@ -20,6 +20,8 @@ namespace TempReportCore
 
 		private Thread managerThread;
 		private Thread listenerThread;
+		// How many gateways the listener probes in each cycle.
+		private int probedGateways;
 
 		public override void UsedCanceledNotification()
 		{
@@ -191,10 +193,11 @@ namespace TempReportCore
 					{
 						if (!wh.WaitOne(TimeSpan.FromMilliseconds(timeout), false))
 						{
-							// EndConnect on a connection that has not finished blocks or throws.
-							// Either way, the outer catch returns false.
-							client.EndConnect(result);
+							// Closing first abandons the connect that has not finished, so
+							// EndConnect throws at once instead of waiting for the system's
+							// connect timeout. Either way, the outer catch returns false.
 							client.Close();
+							client.EndConnect(result);
 							throw new SocketException();
 						}
 
@@ -226,7 +229,11 @@ namespace TempReportCore
 					gwInfos = PlugIns.Database.getGateways();
 
 					if (!IsNullOrEmpty(gwInfos))
+					{
+						foreach (TempReport.API.GatewayInfo gwInfo in gwInfos)
+							probedGateways++;
 						break;
+					}
 				}
 				catch
 				{
@@ -306,9 +313,10 @@ namespace TempReportCore
 						didRemove = false;
 						foreach (KeyValuePair<string, GatewayInfo> item in gateways.Values)
 						{
-							// Entries not pinged within 20 seconds are removed. The probe loop
-							// runs about every 10 seconds plus the connect time.
-							if (DateTime.Now.Subtract(item.Value.LastPing).TotalMilliseconds > 20000)
+							// Entries not pinged within a whole probe cycle are removed. The probe
+							// loop runs every 10 seconds plus up to 5 seconds a gateway, so the
+							// limit is 20 seconds plus 5 seconds for each gateway it probes.
+							if (DateTime.Now.Subtract(item.Value.LastPing).TotalMilliseconds > 20000 + 5000 * probedGateways)
 							{
 								didRemove = true;
 								gateways.Remove(item.Key);

@@ -26,14 +26,18 @@ namespace TempReportCore.Communication
 
             string domainName = GetDomainName(from);
             IPAddress[] mailServer = GetMailExchangeServer(GetDomainName(to));
+            // No mail server was found for the recipient's domain: nothing is sent.
+            if (mailServer == null) return false;
             Exception excep = null;
             foreach (IPAddress ip in mailServer)
             {
                 try
                 { 
                    
-                    SmtpClientEx smtp = new SmtpClientEx(ip.ToString(), 25, domainName);
-                    smtp.Send(from, to, subject, body);
+                    using (SmtpClientEx smtp = new SmtpClientEx(ip.ToString(), 25, domainName))
+                    {
+                        smtp.Send(from, to, subject, body);
+                    }
                     return true;
 
                 }
@@ -84,6 +88,8 @@ namespace TempReportCore.Communication
         private static List<IPAddress> DnsServers = new List<IPAddress>();
         //根服务器的IP地址列表
         private static List<IPAddress> RootDnsServers = GetRootDnsServers();
+        // Servers that keep referring a query on to each other end the lookup after this many referrals.
+        private const int MaxReferrals = 8;
         /// <summary>
         /// 获取邮件地址的域名
         /// </summary>
@@ -105,6 +111,7 @@ namespace TempReportCore.Communication
         private static IPAddress[] GetMailExchangeServer(string domainName)
         {
             IPHostEntry record = GetIPHostEntryForMailExchange(domainName);
+            if (record == null) return null;
             if (record.AddressList.Length != 0) return record.AddressList;
             else if (record.Aliases.Length != 0) return Dns.GetHostAddresses(record.Aliases[0]);
             return null;
@@ -131,6 +138,9 @@ namespace TempReportCore.Communication
         public static IPHostEntry GetIPHostEntry(string domainName, QueryType queryType, string[] dnsServers)
         {
             if (string.IsNullOrEmpty(domainName)) throw new ArgumentException("Domain name is empty.", "domainName");
+            // The server list is shared, so one lookup at a time fills and walks it.
+            lock (DnsServers)
+            {
             DnsServers.Clear();
             if (dnsServers != null)
                 foreach (string dns in dnsServers)
@@ -143,6 +153,7 @@ namespace TempReportCore.Communication
                     IPHostEntry record = GetIPHostEntry(domainName, queryType, dnsServer);
                     if (record != null) return record;
                 }
+            }
             }
             return null;
         }
@@ -158,7 +169,8 @@ namespace TempReportCore.Communication
             byte[] result = null;
             try
             {
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
                 IPEndPoint clientIP = new IPEndPoint(IPAddress.Any, 0);
                 socket.Bind(clientIP);
                 IPEndPoint serverNS = new IPEndPoint(serverIP, 53);
@@ -170,6 +182,7 @@ namespace TempReportCore.Communication
                     socket.Receive(result);
                 }
                 socket.Close();
+                }
             }
             catch { }
             return result;
@@ -200,9 +213,11 @@ namespace TempReportCore.Communication
         /// <param name="domainName">域名</param>
         /// <param name="queryType">查询类型</param>
         /// <param name="dnsServer">域名服务器IP地址</param>
+        /// <param name="referrals">Referrals already followed to reach dnsServer; past MaxReferrals the lookup gives up.</param>
         /// <returns>域名记录</returns>
-        public static IPHostEntry GetIPHostEntry(string domainName, QueryType queryType, IPAddress dnsServer)
+        public static IPHostEntry GetIPHostEntry(string domainName, QueryType queryType, IPAddress dnsServer, int referrals = 0)
         {
+            if (referrals > MaxReferrals) return null;
             //创建查询请求
             DnsMessage queryMessage = DnsMessage.StandardQuery();
             DnsQuery queryRecord = new DnsQuery(domainName, queryType);//查询记录
@@ -239,7 +254,7 @@ namespace TempReportCore.Communication
                             foreach (IPAddress dnsServer2 in GetAuthorityServers(answer))
                             {
                                 //到授权服务器处继续查询
-                                IPHostEntry record = GetIPHostEntry(domainName, queryType, dnsServer2);
+                                IPHostEntry record = GetIPHostEntry(domainName, queryType, dnsServer2, referrals + 1);
                                 if (record != null) return record;
                             }
                         }
@@ -358,7 +373,7 @@ namespace TempReportCore.Communication
             string servers = (string)tcpip.GetValue("NameServer");
             tcpip.Close(); hkml.Close();
             if (string.IsNullOrEmpty(servers)) return null;
-            return servers.Split(' ');
+            return servers.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
 
@@ -811,6 +826,9 @@ namespace TempReportCore.Communication
             private static string ReadDomainName(BinaryReader reader)
             {
                 StringBuilder result = new StringBuilder();
+                // A compression pointer must lead back before the name that holds it, so that
+                // following pointers always ends.
+                long start = reader.BaseStream.Position;
                 byte len = reader.ReadByte();
                 while (len > 0)
                 {
@@ -824,6 +842,8 @@ namespace TempReportCore.Communication
                     {
                         byte low = reader.ReadByte();
                         int pointer = ((len & 0x3F) << 8) | low;
+                        if (pointer >= start)
+                            throw new Exception("Error in decoding domain name: compression pointer does not point back");
                         result.Append(ReadPointedDomainName(reader, pointer));
                         break;
                     }
