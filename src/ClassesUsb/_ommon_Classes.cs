@@ -19,13 +19,14 @@ namespace ClassesUsb
                // encodes to 100 and decodes back to 1000.
                case DataFormat.AC_CURR_0_10A: return (int)(value / 10f);
                case DataFormat.LIQUID_0_100: return (int)(value * 10f);
+               // Volts to 10 mV steps: 2.5 V encodes to 250.
+               case DataFormat.VOLT_10mV: return (int)Math.Round(value * 100.0);
                // 25.00 °C gives (25 + 202) * 100 = 22700; the TEMP15 line gives 11350 for the same
                // value, half as many steps.
                case DataFormat.TEMP16_M202_P453: return (int)((value+202.0) * 100.0);
                case DataFormat.TEMP15_M202_P453: return (int)((value + 202.0) * 50.0);
            }
-           // An unlisted format, VOLT_10mV among them, passes the value through unchanged and
-           // truncates it to an int.
+           // An unlisted format passes the value through unchanged and truncates it to an int.
            return (int)value;
        }
        
@@ -41,8 +42,8 @@ namespace ClassesUsb
                    return Temp;
 
                case DataFormat.RHUM_0_100: return ((float)rawValue) / 10f;
-               // A raw value of 250 decodes to 2500, ten times the raw value.
-               case DataFormat.VOLT_10mV: return ((float)rawValue) * 10f;
+               // Raw counts are 10 mV steps, shown in volts: 250 decodes to 2.5.
+               case DataFormat.VOLT_10mV: return ((double)rawValue) / 100.0;
                case DataFormat.AC_CURR_0_10A: return ((float)rawValue) * 10f;
                case DataFormat.LIQUID_0_100: return ((float)rawValue) / 10f;
                case DataFormat.TEMP16_M202_P453: 

@@ -144,10 +144,14 @@ namespace USB3GatewayFactory
             switch (en.Current)
             {
                // Byte 27 looks ahead one byte: a pair 27 27 becomes 27 5, and a single 27 becomes
-               // 27 4. The byte read ahead is then handled without advancing again.
+               // 27 4. The byte read ahead is then handled without advancing again; a last 27 has
+               // none to read.
                case 27:
-                  en.MoveNext();
-                  if (en.Current == 27)
+                  if (!en.MoveNext())
+                  {
+                     encoded.Add(27); encoded.Add(4);
+                  }
+                  else if (en.Current == 27)
                   {
                      encoded.Add(27); encoded.Add(5);
                   }
@@ -159,8 +163,11 @@ namespace USB3GatewayFactory
                   break;
                // Byte 43 works the same way: 43 43 becomes 27 7, and a single 43 becomes 27 6.
                case 43:
-                  en.MoveNext();
-                  if (en.Current == 43)
+                  if (!en.MoveNext())
+                  {
+                     encoded.Add(27); encoded.Add(6);
+                  }
+                  else if (en.Current == 43)
                   {
                      encoded.Add(27); encoded.Add(7);
                   }

@@ -523,17 +523,18 @@ namespace USBGatewayFactory
             buffer.Add(27);
             buffer.Add(2);
 
+            // Empty data gives an empty frame, and a last 27 has no byte after it to look at.
             var e = data.GetEnumerator();
-            e.MoveNext();
+            bool more = e.MoveNext();
 
             bool fin = false;
-            while (true)
+            while (more)
             {
                 fin = true;
                 if (e.Current == 27)
                 {
-                    e.MoveNext();
-                    if (e.Current == 27)
+                    more = e.MoveNext();
+                    if (more && e.Current == 27)
                     {
                         buffer.Add(27);
                         buffer.Add(5);
@@ -694,53 +695,55 @@ namespace USBGatewayFactory
                     reset_connect = true;
                 }
 
-                if (reset_connect)
-                {
-                    WaitForScriptComplete();
-                    try
-                    {
-                        ReadSwRevRequest rf_sw_request = new ReadSwRevRequest();
-                        ReadSwRevResponse rf_sw = sendMessage(rf_sw_request);
-
-                        bool hasOptimizedBootFlow = false;
-                        // Only dongle firmware newer than 2014, or 2014 with build 5 or later,
-                        // gets the quiet-channel wait below. Any failure here, including a missing
-                        // reply, skips the wait but still continues with wakeUpNode.
-                        if (rf_sw.FirmwareRevision.ToInt() > 2014) { hasOptimizedBootFlow = true; }
-                        else if (rf_sw.FirmwareRevision.ToInt() == 2014 && rf_sw.FirmwareBuildNumber >= 5) { hasOptimizedBootFlow = true; }
-
-                        if (hasOptimizedBootFlow)
-                        {
-                            Stopwatch sw = new Stopwatch();
-                            sw.Start();
-                            while (sw.ElapsedMilliseconds < 10000)
-                            {
-                                ReadUnreadedSwitchesRequest reset_request = new ReadUnreadedSwitchesRequest();
-                                ReadUnreadedSwitches reset_reply = sendMessage(reset_request);
-
-                                // Waits until both idle counters reported by the dongle exceed 5,
-                                // for at most 10 seconds. The pauses between polls are random
-                                // multiples of 10 ms from 0 to 390 ms.
-                                if ((reset_reply.SINCE_RPLY > 5) && (reset_reply.SINCE_RQ > 5))
-                                {
-                                    break;
-                                }
-                                Thread.Sleep(rnd.Next(40) * 10);
-                            }
-                            sw.Stop();
-                        }
-                    }
-                    catch
-                    {
-                        
-                    }
-
-                    wakeUpNode(ref TxPower, nodeSerialID, access);
-                    reset_connect = false;
-                }
-
+                // A wake-up that times out or meets a low battery is a failed attempt like any
+                // other, so it is inside the try whose handlers retry.
                 try
                 {
+                    if (reset_connect)
+                    {
+                        WaitForScriptComplete();
+                        try
+                        {
+                            ReadSwRevRequest rf_sw_request = new ReadSwRevRequest();
+                            ReadSwRevResponse rf_sw = sendMessage(rf_sw_request);
+
+                            bool hasOptimizedBootFlow = false;
+                            // Only dongle firmware newer than 2014, or 2014 with build 5 or later,
+                            // gets the quiet-channel wait below. Any failure here, including a missing
+                            // reply, skips the wait but still continues with wakeUpNode.
+                            if (rf_sw.FirmwareRevision.ToInt() > 2014) { hasOptimizedBootFlow = true; }
+                            else if (rf_sw.FirmwareRevision.ToInt() == 2014 && rf_sw.FirmwareBuildNumber >= 5) { hasOptimizedBootFlow = true; }
+
+                            if (hasOptimizedBootFlow)
+                            {
+                                Stopwatch sw = new Stopwatch();
+                                sw.Start();
+                                while (sw.ElapsedMilliseconds < 10000)
+                                {
+                                    ReadUnreadedSwitchesRequest reset_request = new ReadUnreadedSwitchesRequest();
+                                    ReadUnreadedSwitches reset_reply = sendMessage(reset_request);
+
+                                    // Waits until both idle counters reported by the dongle exceed 5,
+                                    // for at most 10 seconds. The pauses between polls are random
+                                    // multiples of 10 ms from 0 to 390 ms.
+                                    if ((reset_reply.SINCE_RPLY > 5) && (reset_reply.SINCE_RQ > 5))
+                                    {
+                                        break;
+                                    }
+                                    Thread.Sleep(rnd.Next(40) * 10);
+                                }
+                                sw.Stop();
+                            }
+                        }
+                        catch
+                        {
+                            
+                        }
+
+                        wakeUpNode(ref TxPower, nodeSerialID, access);
+                        reset_connect = false;
+                    }
+
                     // When T is ReadLoggerDataResponse, the request is sent without deserialising
                     // a reply, and ret stays null. This is how sendMessageToNodeVoid works.
                     if (typeof(T) == typeof(ReadLoggerDataResponse))
@@ -779,6 +782,11 @@ namespace USBGatewayFactory
                         {
                             WaitForScriptComplete();
                             ret = (T)_sendMessage<T>(request);
+                        }
+                        // No reply, or one under three bytes, is a failed attempt like a timeout.
+                        if (ret == null)
+                        {
+                            throw new TimeoutException();
                         }
 
                     }
@@ -1168,7 +1176,18 @@ namespace USBGatewayFactory
                             // WrongReport for one of its sensors is dropped.
                             for (int i = 0; i < response2.ReportsCount; i++)
                             {
-                                ReadAlarmsResponse response5 = sendMessage(new ReadAlarmsRequest());
+                                // A report that fails or gives no answer ends the reading; the
+                                // reports already read from the dongle are still passed on.
+                                ReadAlarmsResponse response5 = null;
+                                try
+                                {
+                                    response5 = sendMessage(new ReadAlarmsRequest());
+                                }
+                                catch { }
+                                if (response5 == null)
+                                {
+                                    break;
+                                }
                                 if ((response5.Sensor1Type != SensorType.WrongReport) &&
                                     (response5.Sensor2Type != SensorType.WrongReport) &&
                                     (response5.Sensor3Type != SensorType.WrongReport))
@@ -1326,7 +1345,16 @@ namespace USBGatewayFactory
             // first byte is removed.
             if (decodedMessage[1] == (byte)UsbCommand.PasswordRequest) {
                 
-                List<byte> checksum_bytes = device.SendMessage(decodedMessage[0], decodedMessage[1], decodedMessage);
+                List<byte> checksum_bytes;
+                // The shared lock keeps this exchange apart from the alarm poller's.
+                lock (Locker)
+                {
+                    checksum_bytes = device.SendMessage(decodedMessage[0], decodedMessage[1], decodedMessage);
+                }
+                if (checksum_bytes == null)
+                {
+                    return null;
+                }
 
                 byte[] MacAddress = GetMacAddress();
                 checksum_bytes.AddRange(MacAddress);
@@ -1731,7 +1759,15 @@ namespace USBGatewayFactory
             }
             else
             {
-                List<byte> checksum_bytes = device.SendMessage(decodedMessage[0], decodedMessage[1], decodedMessage);
+                List<byte> checksum_bytes;
+                lock (Locker)
+                {
+                    checksum_bytes = device.SendMessage(decodedMessage[0], decodedMessage[1], decodedMessage);
+                }
+                if (checksum_bytes == null)
+                {
+                    return null;
+                }
                 
                 checksum_bytes.RemoveAt(0);
 
@@ -1764,8 +1800,8 @@ namespace USBGatewayFactory
         /// <summary>
         /// Every 10 ms the dispatcher drains the prompt buffer, passing a copy of each entry to the
         /// handler in queue order. The handler runs while the buffer lock is held, so producers
-        /// wait until it returns. If the handler throws, the buffer is not cleared and the same
-        /// entries are delivered again after a 1-second pause.
+        /// wait until it returns. An entry the handler throws on is dropped, and the rest are
+        /// still delivered.
         /// </summary>
         private void SendPromtWorker()
         {
@@ -1780,7 +1816,13 @@ namespace USBGatewayFactory
                         {
                             if (promtHandler != null)
                             {
-                                promtHandler(new List<byte>(b));
+                                // An entry the handler fails on is dropped, so every entry is
+                                // delivered once and the buffer drains.
+                                try
+                                {
+                                    promtHandler(new List<byte>(b));
+                                }
+                                catch { }
                             }
                         }
                         promtBuffer.Clear();
