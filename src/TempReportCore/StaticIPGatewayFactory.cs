@@ -20,7 +20,7 @@ namespace TempReportCore
 
 		private Thread managerThread;
 		private Thread listenerThread;
-		// How many gateways the listener probes in each cycle.
+		// How many gateways the listener reads; each can take one probe timeout in a cycle.
 		private int probedGateways;
 
 		public override void UsedCanceledNotification()
