@@ -48,7 +48,7 @@ internal class Program
             {
                 throw new Exception(result.ErrorMessage);
             }
-            int index = 0;
+            int imageCount = 0;
             // Names are compared ignoring case, so Icon.png and icon.png count as the same name
             // and stay distinct on file systems that ignore case.
             var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -106,7 +106,7 @@ internal class Program
                         canonicalByHash.Add(hash, fileName);
                         WritePng(Path.Combine(output, fileName), layer.Raster);
                         nearCandidates.Add((layer.Raster, PerceptualHash(layer.Raster), fileName));
-                        index++;
+                        imageCount++;
                     }
                     else
                     {
@@ -162,7 +162,7 @@ internal class Program
                 }).ToArray()
             };
             File.WriteAllText(Path.Combine(output, "document.json"), JsonSerializer.Serialize(document));
-            Console.WriteLine("完成：" + index + " 张图片");
+            Console.WriteLine("完成：" + imageCount + " 张图片");
             return 0;
         }
         catch (Exception ex)

@@ -22,20 +22,20 @@ namespace UiWorkbench.PsdReader
                 throw new PsdFormatException(UiPsdIssueCode.LayerDecodeFailed, "Channel has zero size.");
             }
 
-            long raw = (long)width * height;
-            if (raw > maxLayerBytes)
+            long channelBytes = (long)width * height;
+            if (channelBytes > maxLayerBytes)
             {
-                throw new PsdFormatException(UiPsdIssueCode.LayerResourceLimitExceeded, "Channel needs " + raw + " bytes, layer budget is " + maxLayerBytes + ".");
+                throw new PsdFormatException(UiPsdIssueCode.LayerResourceLimitExceeded, "Channel needs " + channelBytes + " bytes, layer budget is " + maxLayerBytes + ".");
             }
 
-            decodedBudget += raw;
+            decodedBudget += channelBytes;
             if (decodedBudget > maxTotalDecodedBytes)
             {
                 throw new PsdFormatException(UiPsdIssueCode.LayerResourceLimitExceeded, "Total decoded pixel budget of " + maxTotalDecodedBytes + " bytes exceeded.");
             }
 
-            int n = (int)raw;
-            byte[] output = new byte[n];
+            int byteCount = (int)channelBytes;
+            byte[] output = new byte[byteCount];
 
             // An empty payload returns all zeros before the compression is examined, so even an
             // Unknown compression succeeds here.
@@ -58,13 +58,13 @@ namespace UiWorkbench.PsdReader
             switch (channel.Compression)
             {
                 case UiPsdCompression.RawData:
-                    // Raw data must hold at least n bytes; any extra bytes are ignored.
-                    if (payload.Length < n)
+                    // Raw data must hold at least byteCount bytes; any extra bytes are ignored.
+                    if (payload.Length < byteCount)
                     {
-                        throw new PsdFormatException(UiPsdIssueCode.LayerDecodeFailed, "Raw channel is " + payload.Length + " bytes, expected " + n + ".");
+                        throw new PsdFormatException(UiPsdIssueCode.LayerDecodeFailed, "Raw channel is " + payload.Length + " bytes, expected " + byteCount + ".");
                     }
 
-                    Buffer.BlockCopy(payload, 0, output, 0, n);
+                    Buffer.BlockCopy(payload, 0, output, 0, byteCount);
                     return output;
 
                 case UiPsdCompression.RleCompressed:
@@ -72,7 +72,7 @@ namespace UiWorkbench.PsdReader
                     return output;
 
                 case UiPsdCompression.ZipWithoutPrediction:
-                    PsdZipDecoder.DecompressZlib(payload, 0, payload.Length, output, n);
+                    PsdZipDecoder.DecompressZlib(payload, 0, payload.Length, output, byteCount);
                     return output;
 
                 case UiPsdCompression.ZipWithPrediction:
@@ -93,9 +93,9 @@ namespace UiWorkbench.PsdReader
         /// </summary>
         private static void DecodeZipWithPrediction(byte[] payload, byte[] output, int width, int height)
         {
-            int raw = height * (width + 1);
-            byte[] inflated = new byte[raw];
-            PsdZipDecoder.DecompressZlib(payload, 0, payload.Length, inflated, raw);
+            int inflatedBytes = height * (width + 1);
+            byte[] inflated = new byte[inflatedBytes];
+            PsdZipDecoder.DecompressZlib(payload, 0, payload.Length, inflated, inflatedBytes);
 
             int src = 0;
             int dst = 0;

@@ -656,7 +656,7 @@ namespace UiWorkbench.PsdReader
 
     internal static class PsdMaskInspector
     {
-        // v0.x detects-only: a layer mask is never composited. Any layer mask is a
+        // Detection only: a layer mask is never composited. Any layer mask is a
         // visual-semantics change (it can crop, feather, or hide parts of the layer),
         // so the layer cannot be considered preserved at full fidelity. We degrade
         // regardless of whether the mask is disabled - even a disabled mask is real
@@ -672,7 +672,7 @@ namespace UiWorkbench.PsdReader
             // The detail includes the length, the flags in two-digit hex and whether the mask is
             // disabled.
             string detail = "Layer mask data present (" + raw.MaskDataLength + " bytes, flags 0x" + raw.MaskFlags.ToString("x2")
-                + (raw.MaskDisabled ? ", disabled" : "") + "); v0.x detects but never reads or composites masks, and still degrades even when disabled.";
+                + (raw.MaskDisabled ? ", disabled" : "") + "); the reader detects but never reads or composites masks, and still degrades even when disabled.";
             return UiPsdLayerCapability.Degraded(UiPsdIssueCode.UnsupportedLayerMask, detail);
         }
 
