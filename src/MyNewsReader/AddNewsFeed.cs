@@ -17,14 +17,14 @@ namespace MyNewsReader
 	/// </summary>
 	public class AddNewsFeed : System.Windows.Forms.Form
 	{
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label labelUrl;
 		private System.Windows.Forms.Button Add;
 		private System.Windows.Forms.Button Preview;
 		private System.Windows.Forms.RichTextBox PreviewBox;
 		private System.Windows.Forms.TextBox NewsFeedUrl;
 		private System.Windows.Forms.Button Cancel;
 		private System.Windows.Forms.TextBox NewsFeedDisplayName;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label labelDisplayName;
 		private System.ComponentModel.Container components = null;
 		private string NewsUrl = null;
 		private string NewsDisplayName = null;
@@ -49,23 +49,23 @@ namespace MyNewsReader
 		#region Windows Form Designer generated code
 		private void InitializeComponent()
 		{
-			this.label1 = new System.Windows.Forms.Label();
+			this.labelUrl = new System.Windows.Forms.Label();
 			this.NewsFeedUrl = new System.Windows.Forms.TextBox();
 			this.PreviewBox = new System.Windows.Forms.RichTextBox();
 			this.Add = new System.Windows.Forms.Button();
 			this.Cancel = new System.Windows.Forms.Button();
 			this.Preview = new System.Windows.Forms.Button();
 			this.NewsFeedDisplayName = new System.Windows.Forms.TextBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.labelDisplayName = new System.Windows.Forms.Label();
 			this.SuspendLayout();
 			// 
-			// label1
+			// labelUrl
 			// 
-			this.label1.Location = new System.Drawing.Point(32, 16);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(32, 23);
-			this.label1.TabIndex = 8;
-			this.label1.Text = "URL:";
+			this.labelUrl.Location = new System.Drawing.Point(32, 16);
+			this.labelUrl.Name = "labelUrl";
+			this.labelUrl.Size = new System.Drawing.Size(32, 23);
+			this.labelUrl.TabIndex = 8;
+			this.labelUrl.Text = "URL:";
 			// 
 			// NewsFeedUrl
 			// 
@@ -117,13 +117,13 @@ namespace MyNewsReader
 			this.NewsFeedDisplayName.TabIndex = 2;
 			this.NewsFeedDisplayName.Text = "";
 			// 
-			// label2
+			// labelDisplayName
 			// 
-			this.label2.Location = new System.Drawing.Point(32, 48);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(48, 16);
-			this.label2.TabIndex = 7;
-			this.label2.Text = "Display";
+			this.labelDisplayName.Location = new System.Drawing.Point(32, 48);
+			this.labelDisplayName.Name = "labelDisplayName";
+			this.labelDisplayName.Size = new System.Drawing.Size(48, 16);
+			this.labelDisplayName.TabIndex = 7;
+			this.labelDisplayName.Text = "Display";
 			// 
 			// AddNewsFeed
 			// 
@@ -131,12 +131,12 @@ namespace MyNewsReader
 			this.ClientSize = new System.Drawing.Size(320, 349);
 			this.Controls.Add(this.NewsFeedDisplayName);
 			this.Controls.Add(this.NewsFeedUrl);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.labelDisplayName);
 			this.Controls.Add(this.Preview);
 			this.Controls.Add(this.Cancel);
 			this.Controls.Add(this.Add);
 			this.Controls.Add(this.PreviewBox);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.labelUrl);
 			this.Name = "AddNewsFeed";
 			this.Text = "AddNewsFeed";
 			this.ResumeLayout(false);
@@ -254,10 +254,9 @@ namespace MyNewsReader
 		}
 		
 		/// <summary>
-		/// Despite its name this returns the display name, not a URL; null until Add has been
-		/// clicked.
+		/// Returns the display name; null until Add has been clicked.
 		/// </summary>
-		public string GetDisplayNameUrl()
+		public string GetNewsFeedDisplayName()
 		{
 			return NewsDisplayName; 
 		}			

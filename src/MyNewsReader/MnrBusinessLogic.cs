@@ -154,7 +154,7 @@ namespace MyNewsReader
 		 * A feed that cannot be fetched or read gives a page that says why.
 		 * Returns the page's path, for the browser control.
 		 */
-		public string CreatHtmlFromRss( string url )
+		public string CreateHtmlFromRss( string url )
 		{
 			StringBuilder html = new StringBuilder( "<html><head><meta charset=\"utf-8\"></head><body>\n" );
 			try

@@ -35,10 +35,10 @@ public class Reader : System.Windows.Forms.Form
 	private AxSHDocVw.AxWebBrowser axWebBrowserNews;
 	private System.Windows.Forms.Splitter splitter1;
 	private System.Windows.Forms.MainMenu mainMenu1;
-	private System.Windows.Forms.MenuItem menuItem1;
+	private System.Windows.Forms.MenuItem menuFile;
 	private System.Windows.Forms.MenuItem menuSaveConfiguration;
 	private System.Windows.Forms.MenuItem menuLoadConfiguration;
-	private System.Windows.Forms.MenuItem menuItem4;
+	private System.Windows.Forms.MenuItem menuEdit;
 	private System.Windows.Forms.MenuItem menuAddNewsFeed;
 	private string MostRecentlySelectedNode = null;
 
@@ -120,10 +120,10 @@ private void InitializeComponent()
 			this.menuItemDelete = new System.Windows.Forms.MenuItem();
 			this.splitter1 = new System.Windows.Forms.Splitter();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuFile = new System.Windows.Forms.MenuItem();
 			this.menuSaveConfiguration = new System.Windows.Forms.MenuItem();
 			this.menuLoadConfiguration = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
+			this.menuEdit = new System.Windows.Forms.MenuItem();
 			this.menuAddNewsFeed = new System.Windows.Forms.MenuItem();
 			this.axWebBrowserNews = new AxSHDocVw.AxWebBrowser();
 			this.menuItemDeleteMM = new System.Windows.Forms.MenuItem();
@@ -170,16 +170,16 @@ private void InitializeComponent()
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem1,
-																					  this.menuItem4});
+																					  this.menuFile,
+																					  this.menuEdit});
 			// 
-			// menuItem1
+			// menuFile
 			// 
-			this.menuItem1.Index = 0;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuFile.Index = 0;
+			this.menuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuSaveConfiguration,
 																					  this.menuLoadConfiguration});
-			this.menuItem1.Text = "&File";
+			this.menuFile.Text = "&File";
 			// 
 			// menuSaveConfiguration
 			// 
@@ -193,13 +193,13 @@ private void InitializeComponent()
 			this.menuLoadConfiguration.Text = "&Load Configuration";
 			this.menuLoadConfiguration.Click += new System.EventHandler(this.menuLoadConfiguration_Click);
 			// 
-			// menuItem4
+			// menuEdit
 			// 
-			this.menuItem4.Index = 1;
-			this.menuItem4.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuEdit.Index = 1;
+			this.menuEdit.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuAddNewsFeed,
 																					  this.menuItemDeleteMM});
-			this.menuItem4.Text = "&Edit";
+			this.menuEdit.Text = "&Edit";
 			// 
 			// menuAddNewsFeed
 			// 
@@ -265,7 +265,7 @@ private void InitializeComponent()
 			 */
 			dlg.ShowDialog();
 			string url = dlg.GetNewsFeedUrl();
-			string displayName = dlg.GetDisplayNameUrl();
+			string displayName = dlg.GetNewsFeedDisplayName();
 			dlg.Dispose();
 
 			/*
@@ -315,7 +315,7 @@ private void InitializeComponent()
 			string url = Blogic.GetUrl( e.Node.Text );
 			// The returned value is handed straight to the browser, so it must be something
 			// Navigate accepts, such as a file path or URI.
-			string uri = Blogic.CreatHtmlFromRss( url );
+			string uri = Blogic.CreateHtmlFromRss( url );
 			
 			// Then drive the browser that accepts URI's to browse this content
 			axWebBrowserNews.Navigate( uri );
@@ -421,18 +421,11 @@ private void InitializeComponent()
 			treeViewNewsFeed.Nodes.Clear();
 
 			/*
-			 * Ask the business logic layer to send the user's current list
-			 * of news feed topic display names to be stored in a collection
-			 * of strings.
+			 * Ask the business logic layer for the user's current list of news
+			 * feed topic display names, and add all of them to the user interface.
 			 */
-			System.Collections.Specialized.StringCollection tempCollection = Blogic.GetNewsItemDisplayList();
-
-			/*
-			 * Add all of the current items in the user's configuration to
-			 * the user interface
-			 */
-			foreach (string s in tempCollection)
-				treeViewNewsFeed.Nodes.Add( s );
+			foreach (string displayName in Blogic.GetNewsItemDisplayList())
+				treeViewNewsFeed.Nodes.Add( displayName );
 
 			/*
 			 * When a new tree has grown, this forces it to be displayed.  New nodes

@@ -13,11 +13,11 @@ public class BusinessLogicTests
             string url = server.Add("odd", "Tom &amp; Jerry", "A &lt;b&gt; story");
             var logic = new MnrBusinessLogic(Path.GetTempPath());
 
-            string page = File.ReadAllText(logic.CreatHtmlFromRss(url.Substring("http://".Length)));
+            string page = File.ReadAllText(logic.CreateHtmlFromRss(url.Substring("http://".Length)));
             Assert.Contains("<h1>Tom &amp; Jerry</h1>", page);
             Assert.Contains("<a href=\"" + server.Root + "odd/A-&lt;b&gt;-story\">A &lt;b&gt; story</a>", page);
 
-            string missing = File.ReadAllText(logic.CreatHtmlFromRss(server.Root + "none.xml"));
+            string missing = File.ReadAllText(logic.CreateHtmlFromRss(server.Root + "none.xml"));
             Assert.Contains("Unable to read the news feed", missing);
         }
     }
