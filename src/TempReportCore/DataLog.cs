@@ -199,55 +199,55 @@ namespace TempReportCore
                     if (b1 == 0x1B && b2 == 0x01)
                     {
                         message = new SpecialMessage();
-                        byte fllb = reader.ReadByte();
+                        byte heldByte = reader.ReadByte();
                         // A zero right after the header means an empty special message; callers
                         // check its length before they index message[0].
-                        if (fllb == 0)
+                        if (heldByte == 0)
                         {
                             yield return message;
                             continue;
                         }
-                        // fllb holds one byte of look-behind so an escape pair can be recognised
+                        // heldByte holds one byte of look-behind so an escape pair can be recognised
                         // before anything is emitted; a message is never split across pages,
                         // because the reader throws at the end of the page.
-                        for (byte inb = reader.ReadByte(); inb != 0; inb = reader.ReadByte())
+                        for (byte inputByte = reader.ReadByte(); inputByte != 0; inputByte = reader.ReadByte())
                         {
-                            if (fllb == 0x1B && inb == 0x02)
+                            if (heldByte == 0x1B && inputByte == 0x02)
                             {
-                                fllb = 0;
+                                heldByte = 0;
                             }
-                            else if (fllb == 0x1B && inb == 0x03)
+                            else if (heldByte == 0x1B && inputByte == 0x03)
                             {
                                 message.Add(0x00);
-                                fllb = 0;
+                                heldByte = 0;
                             }
-                            else if (fllb == 0x1B && inb == 0x04)
+                            else if (heldByte == 0x1B && inputByte == 0x04)
                             {
-                                fllb = 0x1B;
+                                heldByte = 0x1B;
                             }
-                            else if (fllb == 0x1B && inb == 0x05)
+                            else if (heldByte == 0x1B && inputByte == 0x05)
                             {
                                 message.Add(0x1B);
-                                fllb = 0x1B;
+                                heldByte = 0x1B;
                             }
-                            else if (fllb == 0x1B && inb == 0x06)
+                            else if (heldByte == 0x1B && inputByte == 0x06)
                             {
-                                fllb = 0x2B;
+                                heldByte = 0x2B;
                             }
-                            else if (fllb == 0x1B && inb == 0x07)
+                            else if (heldByte == 0x1B && inputByte == 0x07)
                             {
                                 message.Add(0x2B);
-                                fllb = 0x2B;
+                                heldByte = 0x2B;
                             }
                             else
                             {
-                                message.Add(fllb);
-                                fllb = inb;
+                                message.Add(heldByte);
+                                heldByte = inputByte;
                             }
                         }
-                        // Flushes the last held byte. After an escape that set fllb to 0, this
+                        // Flushes the last held byte. After an escape that set heldByte to 0, this
                         // appends a trailing 0x00.
-                        message.Add(fllb);
+                        message.Add(heldByte);
                         yield return message;
                         continue;
                     }

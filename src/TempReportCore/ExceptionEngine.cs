@@ -13,14 +13,14 @@ namespace TempReportCore
             try
             {
                 var details = "Text: " + userFriendlyMessage + "\n" + ex.ToString();
-                using (var settings = System.IO.File.AppendText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "TempReport.Exceptions.txt")))
+                using (var writer = System.IO.File.AppendText(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "TempReport.Exceptions.txt")))
                 {
-                    settings.WriteLine("---------------------------------------------------------------------------------------");
-                    settings.WriteLine("Date : " + System.DateTime.Now.ToString());
-                    settings.WriteLine("Details : " + details);
-                    settings.WriteLine("StackTrace : " + ex.StackTrace);
+                    writer.WriteLine("---------------------------------------------------------------------------------------");
+                    writer.WriteLine("Date : " + System.DateTime.Now.ToString());
+                    writer.WriteLine("Details : " + details);
+                    writer.WriteLine("StackTrace : " + ex.StackTrace);
                     if (ex.InnerException != null)
-                        settings.WriteLine("InnerException : " + ex.InnerException.ToString());
+                        writer.WriteLine("InnerException : " + ex.InnerException.ToString());
                 }
             }
             catch (Exception ) { }

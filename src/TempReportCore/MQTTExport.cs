@@ -21,11 +21,11 @@ namespace TempReportCore
 
             if (currentReadRows > existingCommitedRows)
             {
-                int curpageNumber=0;
+                int processedPages=0;
                 
-                DataLog.getLog(new List<byte[]> { pageData }, serial, false, out curpageNumber);
-                // The count is stored only when getLog reports curpageNumber as 1.
-                if(curpageNumber==1)
+                DataLog.getLog(new List<byte[]> { pageData }, serial, false, out processedPages);
+                // The count is stored only when getLog reports processedPages as 1.
+                if(processedPages==1)
                     PlugIns.Database.setLogPageExportedValue("MQTT", serial, logID, pageNumber, currentReadRows);
             }
         }

@@ -905,10 +905,10 @@ namespace TempReportCore
                 _refreshBatch(access, doForce);
             
         }
-        public void _refreshBatch(AccessControl.Password access, bool forceRefreshEverething)
+        public void _refreshBatch(AccessControl.Password access, bool forceRefreshEverything)
         {
             Classes.RefreshBatchRequest req = new Classes.RefreshBatchRequest();
-            runBatch(req, access, (byte)Classes.BatchNumber.Sync,forceRefreshEverething);
+            runBatch(req, access, (byte)Classes.BatchNumber.Sync,forceRefreshEverything);
         }
 
 
@@ -1044,7 +1044,7 @@ namespace TempReportCore
         /// TimeoutException is caught: it sets the sync-failure warning and is rethrown. Other
         /// exceptions pass through without touching Warning.
         /// </summary>
-        public void runBatch(Classes.BatchStruct request, AccessControl.Password access,byte BatchNumber,bool forceRefreshEverething)
+        public void runBatch(Classes.BatchStruct request, AccessControl.Password access,byte BatchNumber,bool forceRefreshEverything)
         {
             
             try
@@ -1126,8 +1126,8 @@ namespace TempReportCore
             // A 2001-01-01 00:00:01 UTC timestamp is sent instead of the cached one when nothing
             // is cached or a full refresh is forced. Otherwise the node is given the last info and
             // security timestamps seen.
-            request.InfoTimeStamp = CachedInfoTimestampBatch == null || forceRefreshEverething? new DateTime(2001, 1, 1, 0, 0, 1, DateTimeKind.Utc) : (DateTime)CachedInfoTimestampBatch;
-            request.SecurityTimeStamp = SecurityTimestampBatch == null || forceRefreshEverething ?  new DateTime(2001, 1, 1, 0, 0, 1, DateTimeKind.Utc) : (DateTime)SecurityTimestampBatch;
+            request.InfoTimeStamp = CachedInfoTimestampBatch == null || forceRefreshEverything? new DateTime(2001, 1, 1, 0, 0, 1, DateTimeKind.Utc) : (DateTime)CachedInfoTimestampBatch;
+            request.SecurityTimeStamp = SecurityTimestampBatch == null || forceRefreshEverything ?  new DateTime(2001, 1, 1, 0, 0, 1, DateTimeKind.Utc) : (DateTime)SecurityTimestampBatch;
 
             request.SecurityCheckDomain = homePass.passwordHash;
             request.SecurityCheckPassword1 = passwordHashes[0];

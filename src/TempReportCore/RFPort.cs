@@ -102,11 +102,11 @@ namespace TempReportCore
             WaitForScriptComplete();
 
             // Получаем последнюю тревогу
-            int retrieMax = 5;
+            int maxRetries = 5;
             // Resends the same request with a zero wake-up duration to read the latest alarm
             // timestamp. That is up to six tries (index 5 down to 0), 50 ms apart, and
             // TimeoutException is thrown after the last failure.
-            for (int index = retrieMax; index >= 0; index--)
+            for (int index = maxRetries; index >= 0; index--)
             {
                 try
                 {

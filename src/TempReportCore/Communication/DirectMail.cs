@@ -221,7 +221,7 @@ namespace TempReportCore.Communication
             //创建查询请求
             DnsMessage queryMessage = DnsMessage.StandardQuery();
             DnsQuery queryRecord = new DnsQuery(domainName, queryType);//查询记录
-            queryMessage.Querys.Add(queryRecord);
+            queryMessage.Queries.Add(queryRecord);
 
             byte[] queryIP = DnsMessageCoder.EncodeDnsMessage(queryMessage);
 
@@ -533,7 +533,7 @@ namespace TempReportCore.Communication
             /// <summary>
             /// 查询队列
             /// </summary>
-            public List<DnsQuery> Querys = new List<DnsQuery>();
+            public List<DnsQuery> Queries = new List<DnsQuery>();
             /// <summary>
             /// 响应队列
             /// </summary>
@@ -622,7 +622,7 @@ namespace TempReportCore.Communication
                 byte[] header = EncodeHeader(message);
                 writer.Write(header);
                 //查询队列
-                foreach (DnsQuery query in message.Querys)
+                foreach (DnsQuery query in message.Queries)
                     writer.Write(EncodeDnsQuery(query));
                 //应答队列
                 foreach (DnsResource record in message.Answers)
@@ -658,7 +658,7 @@ namespace TempReportCore.Communication
                 if (message.Type == MessageType.Response) flag |= (1 << 15);
 
                 WriteUInt16BE(writer, (ushort)flag);
-                WriteUInt16BE(writer, (ushort)message.Querys.Count);
+                WriteUInt16BE(writer, (ushort)message.Queries.Count);
                 WriteUInt16BE(writer, (ushort)message.Answers.Count);
                 WriteUInt16BE(writer, (ushort)message.AuthorityRecords.Count);
                 WriteUInt16BE(writer, (ushort)message.AdditionalRecords.Count);
@@ -737,7 +737,7 @@ namespace TempReportCore.Communication
                 int additionalCount = ReadUInt16BE(reader);
 
                 for (int i = 0; i < queryCount; i++)
-                    message.Querys.Add(ReadDnsQuery(reader));
+                    message.Queries.Add(ReadDnsQuery(reader));
                 for (int i = 0; i < answerCount; i++)
                     message.Answers.Add(ReadResourceRecord(reader));
                 for (int i = 0; i < authorityCount; i++)

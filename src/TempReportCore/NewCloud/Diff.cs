@@ -46,13 +46,13 @@ namespace TempReportCore.NewCloud
 
             foreach (KeyValuePair<string, JToken> kv1 in obj1)
             {
-                var find = false;
+                var found = false;
                 foreach (KeyValuePair<string, JToken> kv2 in obj2)
                 {
-                    if (kv1.Key == kv2.Key) { find = true; }
+                    if (kv1.Key == kv2.Key) { found = true; }
                 }
 
-                if (!find)
+                if (!found)
                 {
                     if (result == null) { result = new Diff(); }
                     if (result.robj == null) { result.robj = new List<string>(); }
@@ -152,11 +152,11 @@ namespace TempReportCore.NewCloud
             return JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(targetObj));
         }
 
-        private static JObject _Merge(JObject profile1, Diff diff)
+        private static JObject _Merge(JObject source, Diff diff)
         {
-            JObject c = null;
-            if (profile1 != null)
-                c = (JObject)profile1.DeepClone();
+            JObject merged = null;
+            if (source != null)
+                merged = (JObject)source.DeepClone();
 
             if (diff.me != null)
             {
@@ -164,11 +164,11 @@ namespace TempReportCore.NewCloud
                 {
                     if (kv.Key == "")
                     {
-                        c = (JObject)kv.Value;
+                        merged = (JObject)kv.Value;
                     }
                     else
                     {
-                        c[kv.Key] = (JToken)kv.Value;
+                        merged[kv.Key] = (JToken)kv.Value;
                     }
                 }
             }
@@ -176,18 +176,18 @@ namespace TempReportCore.NewCloud
             {
                 foreach (KeyValuePair<string, Diff> kv in diff.diff)
                 {
-                    var newObj = Diff._Merge(c[kv.Key] as JObject, kv.Value);
-                    c[kv.Key] = newObj;
+                    var newObj = Diff._Merge(merged[kv.Key] as JObject, kv.Value);
+                    merged[kv.Key] = newObj;
                 }
             }
             if (diff.robj != null)
             {
                 foreach (var key in diff.robj)
                 {
-                    c.Remove(key);
+                    merged.Remove(key);
                 }
             }
-            return c;
+            return merged;
         }
 
         public static T CloneJson<T>(T source, Type type)
