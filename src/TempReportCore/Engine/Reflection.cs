@@ -14,34 +14,30 @@ namespace TempReportCore.Engine
         /// the path makes the call silently do nothing. A segment that matches no public property
         /// throws.
         /// </summary>
-        private static void setValue(object parent, Queue<string> name, object newValue)
+        private static void setValue(object parent, Queue<string> path, object newValue)
         {
             if (parent == null)
             {
                 return;
             }
 
-            System.Reflection.PropertyInfo[] linfo = (parent.GetType()).GetProperties();
-
-            foreach (PropertyInfo info in linfo)
+            foreach (PropertyInfo info in parent.GetType().GetProperties())
             {
                 // Если совпадает
-                if (info.Name.Equals(name.Peek()))
+                if (info.Name.Equals(path.Peek()))
                 {
                     // Read before dequeuing so the next level receives this property's current
                     // value as its parent.
                     object innerParent = info.GetValue(parent, null);
 
-                    name.Dequeue();
-                    if (name.Count == 0)
+                    path.Dequeue();
+                    if (path.Count == 0)
                     {
                         // Image properties are never assigned through this path.
                         if (info.PropertyType.FullName.Equals("System.Drawing.Image"))
                             return; 
 
-                        object objectItem;
-
-                        objectItem = newValue;
+                        object objectItem = newValue;
                         
                         // Попросили сконвертировать в строку     
                         if (info.PropertyType.Equals(typeof(string)))
@@ -105,7 +101,7 @@ namespace TempReportCore.Engine
                                     // An empty string becomes 0 here; for example "" gives 0 and
                                     // "42" gives 42.
                                     if (((string)objectItem).Length == 0)
-                                        objectItem = (Int32)0;
+                                        objectItem = 0;
                                     else
                                         objectItem = Int32.Parse((string)objectItem);
                                 }
@@ -130,12 +126,12 @@ namespace TempReportCore.Engine
                         return;
                     }
 
-                    setValue(innerParent, name, newValue);
+                    setValue(innerParent, path, newValue);
                     return;
                 }
             }
 
-            throw new Exception("Unable to find property " + name.Peek() + " in class " + parent.GetType());
+            throw new Exception("Unable to find property " + path.Peek() + " in class " + parent.GetType());
         }
 
 
@@ -152,41 +148,39 @@ namespace TempReportCore.Engine
                 return;
             }
 
-            Queue<string> newName = new Queue<string>(name.Split('.'));
-            setValue(parent, newName, newValue);
+            Queue<string> path = new Queue<string>(name.Split('.'));
+            setValue(parent, path, newValue);
         }
 
         /// <summary>
         /// Same path walk as setValue, but a null anywhere along the path returns null instead of
         /// throwing.
         /// </summary>
-        private static object getValue(object parent, Queue<string> name)
+        private static object getValue(object parent, Queue<string> path)
         {
             if (parent == null)
             {
                 return null;
             }
 
-            System.Reflection.PropertyInfo[] linfo = (parent.GetType()).GetProperties();
-
-            foreach (PropertyInfo info in linfo)
+            foreach (PropertyInfo info in parent.GetType().GetProperties())
             {
                 // Если совпадает
-                if (info.Name.Equals(name.Peek()))
+                if (info.Name.Equals(path.Peek()))
                 {
                     object innerParent = info.GetValue(parent, null);
 
-                    name.Dequeue();
-                    if (name.Count == 0)
+                    path.Dequeue();
+                    if (path.Count == 0)
                     {
                         return innerParent;
                     }
 
-                    return getValue(innerParent, name);
+                    return getValue(innerParent, path);
                 }
             }
 
-            throw new Exception("Unable to find property " + name.Peek() + " in class " + parent.GetType());
+            throw new Exception("Unable to find property " + path.Peek() + " in class " + parent.GetType());
         }
 
         /// <summary>
@@ -277,11 +271,11 @@ namespace TempReportCore.Engine
             {
                 if (member.MemberType == MemberTypes.Property)
                 {
-                    return ((member as PropertyInfo)).GetValue(instance,null);
+                    return (member as PropertyInfo).GetValue(instance,null);
                 }
                 if (member.MemberType == MemberTypes.Field)
                 {
-                    return ((member as FieldInfo)).GetValue(instance);
+                    return (member as FieldInfo).GetValue(instance);
                 }
 
                 throw new Exception("Unknown type");
@@ -295,8 +289,8 @@ namespace TempReportCore.Engine
         {
             if (parent == null)
                 return null;
-            Queue<string> newName = new Queue<string>(name.Split('.'));
-            return getValue(parent, newName);
+            Queue<string> path = new Queue<string>(name.Split('.'));
+            return getValue(parent, path);
         }
     }
 
