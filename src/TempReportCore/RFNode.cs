@@ -1717,7 +1717,7 @@ namespace TempReportCore
             Classes.SetRFPasswordRequest.Send(access, ref TXPower, SerialNumber, Classes.PassCmd.WR_DOMAIN, AccessControl.Domain, Permissions.NoAccess); // set the domain to default
             Classes.SetRFPasswordRequest.Send(access, ref TXPower, SerialNumber, Classes.PassCmd.WR_ALIEN_AR, 0, Permissions.NoAccess); // reset alien access
 
-            Gateway.sendMessage(new Classes.RunPrescriptRequest() { NodeSerialID = this.SerialNumber, Group = (byte)0, PrescriptParam = (Int32)1, PrescriptCommand = Classes.PrescriptCommand.Sleep });
+            Gateway.sendMessage(new Classes.RunPrescriptRequest() { NodeSerialID = this.SerialNumber, Group = 0, PrescriptParam = 1, PrescriptCommand = Classes.PrescriptCommand.Sleep });
             return true;
 
         }
@@ -1740,11 +1740,11 @@ namespace TempReportCore
                RFPort.WaitForScriptComplete();
                 Classes.RunPrescriptRequest req = new Classes.RunPrescriptRequest();
                 req.NodeSerialID = SerialNumber;
-                req.Group = (byte)0;
-                req.PrescriptParam = (Int32)0;
+                req.Group = 0;
+                req.PrescriptParam = 0;
                 req.PrescriptCommand = Classes.PrescriptCommand.Sleep;
                 if (!isWaitForAnswer)
-                    req.PrescriptParam2 = (byte)1;
+                    req.PrescriptParam2 = 1;
                 Gateway.sendMessage(req);
                 return;
 

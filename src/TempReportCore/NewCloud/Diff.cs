@@ -63,8 +63,7 @@ namespace TempReportCore.NewCloud
             foreach (KeyValuePair<string, JToken> kv1 in obj2)
             {
                 JToken vObj2 = kv1.Value;
-                JToken vObj1;
-                vObj1 = obj1[kv1.Key];
+                JToken vObj1 = obj1[kv1.Key];
                 if (vObj2.Type == JTokenType.Float || vObj2.Type == JTokenType.Integer || vObj2.Type == JTokenType.String || vObj2.Type == JTokenType.Date || vObj2.Type == JTokenType.Boolean)
                 {
                     if (vObj1 == null)
