@@ -351,12 +351,12 @@ namespace TempReportCore
 			List<byte>.Enumerator enumerator = currentMessage.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				byte test = enumerator.Current;
-				if (test == 0x1B)
+				byte current = enumerator.Current;
+				if (current == 0x1B)
 				{
 					enumerator.MoveNext();
-					byte test2 = enumerator.Current;
-					switch (test2)
+					byte escapeCode = enumerator.Current;
+					switch (escapeCode)
 					{
 						case 0x03:
 							//STOP
@@ -385,7 +385,7 @@ namespace TempReportCore
 				}
 				else
 				{
-					buffer.Add(test);
+					buffer.Add(current);
 				}
 			}
 
@@ -549,22 +549,22 @@ namespace TempReportCore
 			}
 
 
-			byte[] ind = new byte[1024];
+			byte[] received = new byte[1024];
 			List<byte> temporaryMessage = new List<byte>();
-			int reliabilityCounter = 0;
-			Stopwatch s = new Stopwatch();
-			s.Start();
+			int lastTwoBytes = 0;
+			Stopwatch idleTimer = new Stopwatch();
+			idleTimer.Start();
 			while (true)
 			{
 				try
 				{
 					if (socket.Connected)
 					{
-						int bytesReceived = socket.Receive(ind);
+						int bytesReceived = socket.Receive(received);
 						if (bytesReceived > 0)
 						{
-							s.Reset();
-							s.Start();
+							idleTimer.Reset();
+							idleTimer.Start();
 						}
 						else
 						{
@@ -575,14 +575,14 @@ namespace TempReportCore
 						{
 							// This keeps the last two received bytes as a 16-bit value. For
 							// example, 0x1B and then 0x03 give 0x1B03.
-							reliabilityCounter <<= 8;
-							reliabilityCounter |= ind[i];
-							reliabilityCounter &= 0xFFFF;
-							temporaryMessage.Add(ind[i]);
+							lastTwoBytes <<= 8;
+							lastTwoBytes |= received[i];
+							lastTwoBytes &= 0xFFFF;
+							temporaryMessage.Add(received[i]);
 
                             // The last two bytes received are 0x1B 0x03, the stop marker. A 0x1B
                             // inside the data is sent escaped, so this pair only closes a frame.
-                            if (reliabilityCounter == 0x1b03) //Reached end
+                            if (lastTwoBytes == 0x1b03) //Reached end
                             {
                                 List<byte> decodedMessage = DecodeMessage(temporaryMessage);
                                 if (decodedMessage == null)
@@ -637,13 +637,13 @@ namespace TempReportCore
                                                 decodedMessage.RemoveAt(0);
                                                 promtHandler(decodedMessage);
                                             }
-                                            s.Reset();
-                                            s.Start();
+                                            idleTimer.Reset();
+                                            idleTimer.Start();
                                         }
                                     }
                                 }
                             }
-							else if (reliabilityCounter == 0x1b02) //Reached Start
+							else if (lastTwoBytes == 0x1b02) //Reached Start
 							{
 								temporaryMessage.Clear();
                                 temporaryMessage.Add(0x1B);
@@ -658,7 +658,7 @@ namespace TempReportCore
 						}
 						// This times 10 seconds of silence, not total time. Any received byte
 						// resets the stopwatch.
-						if (s.ElapsedMilliseconds > 10000)
+						if (idleTimer.ElapsedMilliseconds > 10000)
 						{
 							break;
 						}
