@@ -35,11 +35,11 @@ namespace ClassesUsb
            switch (format)
            {
                case DataFormat.TEMP_M100_P309:
-                   double Temp = ((float)rawValue) / 10f - 100f;
+                   double temperature = ((float)rawValue) / 10f - 100f;
                    // A reading at or below -99 °C, which includes raw 0 and raw 10, decodes as
                    // -273.15 so it can serve as a no-data marker.
-                   if (Temp <= -99) Temp = -273.15f; //ABSOLUTE_ZERO = -273.15
-                   return Temp;
+                   if (temperature <= -99) temperature = -273.15f; //ABSOLUTE_ZERO = -273.15
+                   return temperature;
 
                case DataFormat.RHUM_0_100: return ((float)rawValue) / 10f;
                // Raw counts are 10 mV steps, shown in volts: 250 decodes to 2.5.

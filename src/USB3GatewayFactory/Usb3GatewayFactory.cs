@@ -136,10 +136,10 @@ namespace USB3GatewayFactory
 
          var en = data.GetEnumerator();
          en.MoveNext();
-         bool flag;
+         bool needsNext;
          do
          {
-            flag = true;
+            needsNext = true;
 
             switch (en.Current)
             {
@@ -158,7 +158,7 @@ namespace USB3GatewayFactory
                   else
                   {
                      encoded.Add(27); encoded.Add(4);
-                     flag = false;
+                     needsNext = false;
                   }
                   break;
                // Byte 43 works the same way: 43 43 becomes 27 7, and a single 43 becomes 27 6.
@@ -174,14 +174,14 @@ namespace USB3GatewayFactory
                   else
                   {
                      encoded.Add(27); encoded.Add(6);
-                     flag = false;
+                     needsNext = false;
                   }
                   break;
                default:
                   encoded.Add(en.Current);
                   break;
             }
-         } while (!flag || en.MoveNext());
+         } while (!needsNext || en.MoveNext());
          encoded.Add(27);
          encoded.Add(3);
 

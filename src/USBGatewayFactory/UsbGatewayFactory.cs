@@ -368,24 +368,24 @@ namespace USBGatewayFactory
                     no_gui_log = false;
                 }
 
-                List<byte> siralise = new List<byte>();
-                siralise.Add(CurrentNonce);
-                siralise.AddRange(request.ToBytes());
+                List<byte> serialized = new List<byte>();
+                serialized.Add(CurrentNonce);
+                serialized.AddRange(request.ToBytes());
 
                 // Every outgoing frame is padded with zeros to at least 15 bytes: the nonce plus
                 // 14 request bytes. Longer requests are sent as they are.
-                while (siralise.Count < 15)
+                while (serialized.Count < 15)
                 {
-                    siralise.Add(0);
+                    serialized.Add(0);
                 }
                 if (no_gui_log)
                 {
-                    BroadcastSender.LogToGui.Write("Sending to port: " + request.GetType()?.ToString() + "    " + BaseRequest.ToHexString(siralise.ToArray()));
+                    BroadcastSender.LogToGui.Write("Sending to port: " + request.GetType()?.ToString() + "    " + BaseRequest.ToHexString(serialized.ToArray()));
                 }
 
-                // siralise[1] is the first byte produced by request.ToBytes(), which is passed to
+                // serialized[1] is the first byte produced by request.ToBytes(), which is passed to
                 // the device as the command byte next to the nonce.
-                List<byte> bytes = device.SendMessage(CurrentNonce, siralise[1], siralise);
+                List<byte> bytes = device.SendMessage(CurrentNonce, serialized[1], serialized);
                 
                 if (bytes == null)
                 {
@@ -527,10 +527,10 @@ namespace USBGatewayFactory
             var e = data.GetEnumerator();
             bool more = e.MoveNext();
 
-            bool fin = false;
+            bool needsNext = false;
             while (more)
             {
-                fin = true;
+                needsNext = true;
                 if (e.Current == 27)
                 {
                     more = e.MoveNext();
@@ -543,14 +543,14 @@ namespace USBGatewayFactory
                     {
                         buffer.Add(27);
                         buffer.Add(4);
-                        fin = false;
+                        needsNext = false;
                     }
                 }
                 else
                 {
                     buffer.Add(e.Current);
                 }
-                if (fin) { if (!e.MoveNext()) break; }
+                if (needsNext) { if (!e.MoveNext()) break; }
             }
 
             buffer.Add(27);
@@ -982,14 +982,14 @@ namespace USBGatewayFactory
 
             #endregion
             #region Node time
-            DateTime uts = DateTime.UtcNow;
+            DateTime utcNow = DateTime.UtcNow;
             DateTime node_time = cmd2.NodeTime;
-            TimeSpan race = uts - node_time.ToUniversalTime();
+            TimeSpan clockLag = utcNow - node_time.ToUniversalTime();
             // The node clock is rewritten with local time only when it lags UTC by more than six
             // days and neither of the two low LogStat bits is set. A node whose clock is ahead
             // gives a negative difference and is left alone.
             bool alarm = (cmd2.LogStat & 0x3) != 0;
-            if (race.TotalDays > 6 && !alarm)
+            if (clockLag.TotalDays > 6 && !alarm)
             {
                 var req2 = ClassesUsb.WriteNodeTime.Send(this, access, ref TXPower, serialNumber, DateTime.Now);
                 if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_TIME) > -1)
@@ -1227,8 +1227,8 @@ namespace USBGatewayFactory
                                     // The prompt bytes are followed by one description for each
                                     // sensor that is present, in the order 1, 2, 3. A sensor type
                                     // of 0 means the sensor is absent and adds nothing.
-                                    List<byte> ab5 = new List<byte>();
-                                    ab5.AddRange(alarm.ToBytes());
+                                    List<byte> alarmBytes = new List<byte>();
+                                    alarmBytes.AddRange(alarm.ToBytes());
 
                                     if (alarm.Data.Report_Description.SNS1_PRESENT)
                                     {
@@ -1236,7 +1236,7 @@ namespace USBGatewayFactory
                                         d.Type = response3.Sensor1Type;
                                         d.Format = response3.Sensor1Format;
                                         d.Value = response3.Sensor1Value;
-                                        ab5.AddRange(d.ToBytes());
+                                        alarmBytes.AddRange(d.ToBytes());
                                     }
                                     if (alarm.Data.Report_Description.SNS2_PRESENT)
                                     {
@@ -1244,7 +1244,7 @@ namespace USBGatewayFactory
                                         d.Type = response3.Sensor2Type;
                                         d.Format = response3.Sensor2Format;
                                         d.Value = response3.Sensor2Value;
-                                        ab5.AddRange(d.ToBytes());
+                                        alarmBytes.AddRange(d.ToBytes());
                                     }
                                     if (alarm.Data.Report_Description.SNS3_PRESENT)
                                     {
@@ -1252,12 +1252,12 @@ namespace USBGatewayFactory
                                         d.Type = response3.Sensor3Type;
                                         d.Format = response3.Sensor3Format;
                                         d.Value = response3.Sensor3Value;
-                                        ab5.AddRange(d.ToBytes());
+                                        alarmBytes.AddRange(d.ToBytes());
                                     }
 
                                     lock (promtBuffer)
                                     {
-                                        promtBuffer.Add(ab5.ToArray());
+                                        promtBuffer.Add(alarmBytes.ToArray());
                                     }
                                 }
                             }
@@ -1415,12 +1415,12 @@ namespace USBGatewayFactory
                         {
                             SyncBatchRequest rr = (SyncBatchRequest)BinarySerializer.fromStream(typeof(SyncBatchRequest), decodedMessage.ToArray(), 1);
                             ReadDataLogResponse cmd = sendMessageToNode(access, request.NodeSerialID, ref TxPower, new ReadDataLogRequest(request.NodeSerialID, UsbDataArea.DataLogs, 0));
-                            List<byte> logData1 = new List<byte>( cmd.Dat);
-                            if (logData1 == null)
+                            List<byte> firstPage = new List<byte>( cmd.Dat);
+                            if (firstPage == null)
                             {
                                 throw new TimeoutException();
                             }
-                            if (logData1.Count == 0)
+                            if (firstPage.Count == 0)
                             {
                                 throw new TimeoutException();
                             }
@@ -1433,10 +1433,10 @@ namespace USBGatewayFactory
                             page.Data.Dat = cmd.Dat;
                             page.Serial = request.NodeSerialID;
                             page.MissionTimeStamp = loggerMissionTimeStamp.Value;
-                            byte[] phi = page.ToBytes();
+                            byte[] pageBytes = page.ToBytes();
                             lock (promtBuffer)
                             {
-                                promtBuffer.Add(phi);
+                                promtBuffer.Add(pageBytes);
                             }
                             
                             uint totalNodePages = response.GetField<uint>(ReplyDescriptor.FLD_PAGES);
