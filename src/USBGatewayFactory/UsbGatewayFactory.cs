@@ -877,73 +877,73 @@ namespace USBGatewayFactory
             ReadLoggerStateInfoResponse retv = new ReadLoggerStateInfoResponse();
             #region read base info
 
-            ReadBaseRegistersResponse cmd1 = ReadBaseRegistersRequest.Send(this, access, ref TXPower, serialNumber);
+            ReadBaseRegistersResponse baseRegisters = ReadBaseRegistersRequest.Send(this, access, ref TXPower, serialNumber);
 
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SW_REV) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SW_REV, cmd1.SoftwareRevision);
+                retv.AddFieldValue(ReplyDescriptor.FLD_SW_REV, baseRegisters.SoftwareRevision);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_HW_REV) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_HW_REV, cmd1.HardwareRevision);
+                retv.AddFieldValue(ReplyDescriptor.FLD_HW_REV, baseRegisters.HardwareRevision);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_RSSI) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_RSSI, cmd1.RSSI);
+                retv.AddFieldValue(ReplyDescriptor.FLD_RSSI, baseRegisters.RSSI);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_BOOT_REV) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_BOOT_REV, cmd1.BootloaderRevision);
+                retv.AddFieldValue(ReplyDescriptor.FLD_BOOT_REV, baseRegisters.BootloaderRevision);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_NODE_TYPE) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_NODE_TYPE, cmd1.Type);
+                retv.AddFieldValue(ReplyDescriptor.FLD_NODE_TYPE, baseRegisters.Type);
             }
 
             #endregion
 
             #region read more base info
 
-            LoggerStateInfoResponse cmd2 = ReadLoggerStateInfoRequest.Send(this, access, ref TXPower, serialNumber);
+            LoggerStateInfoResponse loggerState = ReadLoggerStateInfoRequest.Send(this, access, ref TXPower, serialNumber);
 
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_LOGSTAT) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_LOGSTAT, cmd2.LogStat);
+                retv.AddFieldValue(ReplyDescriptor.FLD_LOGSTAT, loggerState.LogStat);
             }
             
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_BVOLT) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_BVOLT, cmd2.Bvolt);
+                retv.AddFieldValue(ReplyDescriptor.FLD_BVOLT, loggerState.Bvolt);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_PAGES) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_PAGES, cmd2.Pages);
+                retv.AddFieldValue(ReplyDescriptor.FLD_PAGES, loggerState.Pages);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_TIME) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_TIME, cmd2.NodeTime);
+                retv.AddFieldValue(ReplyDescriptor.FLD_TIME, loggerState.NodeTime);
             }
             
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS1_VAL) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS1_VAL, cmd2.Sensor1.Value);
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS1_VAL, loggerState.Sensor1.Value);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS2_VAL) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS2_VAL, cmd2.Sensor2.Value);
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS2_VAL, loggerState.Sensor2.Value);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS3_VAL) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS3_VAL, cmd2.Sensor3.Value);
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS3_VAL, loggerState.Sensor3.Value);
             }
 
             
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS1_DESCR) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS1_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(cmd2.Sensor1.Type, cmd2.Sensor1.Format));
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS1_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(loggerState.Sensor1.Type, loggerState.Sensor1.Format));
             }
 
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS2_DESCR) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS2_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(cmd2.Sensor2.Type, cmd2.Sensor2.Format));
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS2_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(loggerState.Sensor2.Type, loggerState.Sensor2.Format));
             }
 
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS3_DESCR) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_SNS3_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(cmd2.Sensor3.Type, cmd2.Sensor3.Format));
+                retv.AddFieldValue(ReplyDescriptor.FLD_SNS3_DESCR, new ReplyDescriptorFLD_SNS1_DESCR(loggerState.Sensor3.Type, loggerState.Sensor3.Format));
             }
             
 
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_INFO_TIMESTAMP) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_INFO_TIMESTAMP, cmd2.InfoTimeStamp);
+                retv.AddFieldValue(ReplyDescriptor.FLD_INFO_TIMESTAMP, loggerState.InfoTimeStamp);
             }
             if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_RF_REPORTS) > -1) {
-                retv.AddFieldValue(ReplyDescriptor.FLD_RF_REPORTS, cmd2.ReportDescription);
+                retv.AddFieldValue(ReplyDescriptor.FLD_RF_REPORTS, loggerState.ReportDescription);
             }
 
             #endregion
@@ -983,12 +983,12 @@ namespace USBGatewayFactory
             #endregion
             #region Node time
             DateTime utcNow = DateTime.UtcNow;
-            DateTime node_time = cmd2.NodeTime;
+            DateTime node_time = loggerState.NodeTime;
             TimeSpan clockLag = utcNow - node_time.ToUniversalTime();
             // The node clock is rewritten with local time only when it lags UTC by more than six
             // days and neither of the two low LogStat bits is set. A node whose clock is ahead
             // gives a negative difference and is left alone.
-            bool alarm = (cmd2.LogStat & 0x3) != 0;
+            bool alarm = (loggerState.LogStat & 0x3) != 0;
             if (clockLag.TotalDays > 6 && !alarm)
             {
                 var req2 = ClassesUsb.WriteNodeTime.Send(this, access, ref TXPower, serialNumber, DateTime.Now);
@@ -1004,58 +1004,58 @@ namespace USBGatewayFactory
             // A mismatch with the caller's info timestamp queues three prompts: location, comments
             // and base info. The application can then refresh its copy. An equal timestamp skips
             // these three reads.
-            if (userInfoTimeStamp != cmd2.InfoTimeStamp)
+            if (userInfoTimeStamp != loggerState.InfoTimeStamp)
             {
                 // promt loaded information from logger
                 ReadLoggerStateInfoResponseUpdateLocationPromt ret = new ReadLoggerStateInfoResponseUpdateLocationPromt();
                 ret.Serial = serialNumber;
-                ret.InfoTimeStamp = cmd2.InfoTimeStamp;
+                ret.InfoTimeStamp = loggerState.InfoTimeStamp;
                 ret.Data = ClassesUsb.ReadLogInfoRequest.Send(this, access, ref TXPower, serialNumber, UsbDataPages.DeviceLocation);
                 lock (promtBuffer)
                 {
                     promtBuffer.Add(ret.ToBytes());
                 }
 
-                ReadLoggerStateInfoResponseUpdateCommentsPromt ret2 = new ReadLoggerStateInfoResponseUpdateCommentsPromt();
-                ret2.Serial = serialNumber;
-                ret2.InfoTimeStamp = cmd2.InfoTimeStamp;
-                ret2.Data = ClassesUsb.ReadLogInfoRequest.Send(this, access, ref TXPower, serialNumber, UsbDataPages.LogComments);
+                ReadLoggerStateInfoResponseUpdateCommentsPromt commentsPromt = new ReadLoggerStateInfoResponseUpdateCommentsPromt();
+                commentsPromt.Serial = serialNumber;
+                commentsPromt.InfoTimeStamp = loggerState.InfoTimeStamp;
+                commentsPromt.Data = ClassesUsb.ReadLogInfoRequest.Send(this, access, ref TXPower, serialNumber, UsbDataPages.LogComments);
                 lock (promtBuffer)
                 {
-                    promtBuffer.Add(ret2.ToBytes());
+                    promtBuffer.Add(commentsPromt.ToBytes());
                 }
 
-                ReadLoggerStateInfoResponseUpdateInfoPramsPromt ret3 = new ReadLoggerStateInfoResponseUpdateInfoPramsPromt();
-                ret3.Serial = serialNumber;
-                ret3.InfoTimeStamp = cmd2.InfoTimeStamp;
-                ret3.Data = ClassesUsb.ReadBaseInfoRequest.Send(this, access, ref TXPower, serialNumber);
+                ReadLoggerStateInfoResponseUpdateInfoPramsPromt infoParamsPromt = new ReadLoggerStateInfoResponseUpdateInfoPramsPromt();
+                infoParamsPromt.Serial = serialNumber;
+                infoParamsPromt.InfoTimeStamp = loggerState.InfoTimeStamp;
+                infoParamsPromt.Data = ClassesUsb.ReadBaseInfoRequest.Send(this, access, ref TXPower, serialNumber);
                 lock (promtBuffer)
                 {
-                    promtBuffer.Add(ret3.ToBytes());
+                    promtBuffer.Add(infoParamsPromt.ToBytes());
                 }
             }
             #endregion 
 
             #region Run mission parameters
-            ReadLogInfoRequestPage1_5 cmd6 = new ReadLogInfoRequestPage1_5();
-            cmd6.Group = 0;
-            cmd6.NodeSerialID = serialNumber;
-            cmd6.TasksUDBNo = RF_UDB.CurrentLoggerTaskAndStatus;
-            cmd6.Offset = 0;
-            cmd6.Cnt = 0;
+            ReadLogInfoRequestPage1_5 missionInfoRequest = new ReadLogInfoRequestPage1_5();
+            missionInfoRequest.Group = 0;
+            missionInfoRequest.NodeSerialID = serialNumber;
+            missionInfoRequest.TasksUDBNo = RF_UDB.CurrentLoggerTaskAndStatus;
+            missionInfoRequest.Offset = 0;
+            missionInfoRequest.Cnt = 0;
             // Page 1_5 is always read. Its log counts are reported below even when CurrentTask is
             // null.
-            byte[] ret6 = sendMessageToNode(access, serialNumber, ref TXPower, cmd6).Dat;
+            byte[] missionInfo = sendMessageToNode(access, serialNumber, ref TXPower, missionInfoRequest).Dat;
 
-            ReadMissionInfoPage1_5 page_1_5 = BaseRequest.fromBytes<ReadMissionInfoPage1_5>(ret6, 0);
+            ReadMissionInfoPage1_5 page_1_5 = BaseRequest.fromBytes<ReadMissionInfoPage1_5>(missionInfo, 0);
             if (page_1_5.CurrentTask != null)
             {
                 // Bit 6 of LogStat is set from the wrap-around flag of the current task.
                 // FLD_LOGSTAT is therefore added again with the combined value.
-                cmd2.LogStat = (byte)(cmd2.LogStat | (((int)page_1_5.CurrentTask.isWrapAroundEnabled) << 6));
+                loggerState.LogStat = (byte)(loggerState.LogStat | (((int)page_1_5.CurrentTask.isWrapAroundEnabled) << 6));
                 if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_LOGSTAT) > -1)
                 {
-                    retv.AddFieldValue(ReplyDescriptor.FLD_LOGSTAT, cmd2.LogStat);
+                    retv.AddFieldValue(ReplyDescriptor.FLD_LOGSTAT, loggerState.LogStat);
                 }
 
                 if (Array.IndexOf<ReplyDescriptor>(requestedFields, ReplyDescriptor.FLD_SNS1_PER) > -1)
@@ -1278,14 +1278,14 @@ namespace USBGatewayFactory
 
                             if (hasOptimizedBootFlow)
                             {
-                                ReadDongleInfoResponse request4 = ReadDongleInfoRequest.Send(this);
-                                if (request4 != null)
+                                ReadDongleInfoResponse dongleInfo = ReadDongleInfoRequest.Send(this);
+                                if (dongleInfo != null)
                                 {
                                     LoggerFinishWorkPromt promt = new LoggerFinishWorkPromt();
-                                    promt.Serial = request4.SerialNumber;
+                                    promt.Serial = dongleInfo.SerialNumber;
                                     promt.DongleTime = DateTime.Now;
-                                    promt.MissionTimeStamp = request4.MissionTimeStamp;
-                                    promt.Page = request4.Page;
+                                    promt.MissionTimeStamp = dongleInfo.MissionTimeStamp;
+                                    promt.Page = dongleInfo.Page;
                                     lock (promtBuffer)
                                     {
                                         promtBuffer.Add(promt.ToBytes());
@@ -1301,14 +1301,14 @@ namespace USBGatewayFactory
                             // pending alarms.
                             if (response2.AlarmsCount > 0)
                             {
-                                LoggerAlarmsResponse request3 = sendMessage(new LoggerAlarmsRequest());
-                                if (request3 != null)
+                                LoggerAlarmsResponse loggerAlarms = sendMessage(new LoggerAlarmsRequest());
+                                if (loggerAlarms != null)
                                 {
                                     LoggerAlarmsClearPromt promt = new LoggerAlarmsClearPromt();
-                                    promt.Serial = request3.SerialNumber;
-                                    promt.DongleTime = request3.AlarmTimeStamp;
-                                    promt.AlarmFlags = request3.AlarmFlags;
-                                    promt.AlarmSrc = request3.AlarmSrc;
+                                    promt.Serial = loggerAlarms.SerialNumber;
+                                    promt.DongleTime = loggerAlarms.AlarmTimeStamp;
+                                    promt.AlarmFlags = loggerAlarms.AlarmFlags;
+                                    promt.AlarmSrc = loggerAlarms.AlarmSrc;
                                     lock (promtBuffer)
                                     {
                                         promtBuffer.Add(promt.ToBytes());
