@@ -1166,62 +1166,62 @@ namespace USBGatewayFactory
                 {
                     Thread.Sleep(2000);
                     ReadScriptStateRequest request = new ReadScriptStateRequest();
-                    ReadScriptStateResponse response2 = sendMessage(request);
-                    if (response2 != null)
+                    ReadScriptStateResponse scriptState = sendMessage(request);
+                    if (scriptState != null)
                     {
                         try
                         {
-                            List<ReadAlarmsResponse> alarms_requests = new List<ReadAlarmsResponse>();
+                            List<ReadAlarmsResponse> reports = new List<ReadAlarmsResponse>();
                             // ReportsCount reports are read one at a time. Any report that has
                             // WrongReport for one of its sensors is dropped.
-                            for (int i = 0; i < response2.ReportsCount; i++)
+                            for (int i = 0; i < scriptState.ReportsCount; i++)
                             {
                                 // A report that fails or gives no answer ends the reading; the
                                 // reports already read from the dongle are still passed on.
-                                ReadAlarmsResponse response5 = null;
+                                ReadAlarmsResponse report = null;
                                 try
                                 {
-                                    response5 = sendMessage(new ReadAlarmsRequest());
+                                    report = sendMessage(new ReadAlarmsRequest());
                                 }
                                 catch { }
-                                if (response5 == null)
+                                if (report == null)
                                 {
                                     break;
                                 }
-                                if ((response5.Sensor1Type != SensorType.WrongReport) &&
-                                    (response5.Sensor2Type != SensorType.WrongReport) &&
-                                    (response5.Sensor3Type != SensorType.WrongReport))
+                                if ((report.Sensor1Type != SensorType.WrongReport) &&
+                                    (report.Sensor2Type != SensorType.WrongReport) &&
+                                    (report.Sensor3Type != SensorType.WrongReport))
                                 {
-                                    alarms_requests.Add(response5);
+                                    reports.Add(report);
                                 }
                             }
-                            if (alarms_requests.Count > 0)
+                            if (reports.Count > 0)
                             {
                                 // Reports are queued oldest first by ReportTime, so the
                                 // application receives them in time order.
-                                alarms_requests.Sort(
+                                reports.Sort(
                                         delegate(ReadAlarmsResponse s1, ReadAlarmsResponse s2)
                                         {
                                             return s1.ReportTime.CompareTo(s2.ReportTime);
                                         }
                                     );
-                                foreach (ReadAlarmsResponse response3 in alarms_requests)
+                                foreach (ReadAlarmsResponse report in reports)
                                 {
 
                                     LoggerAlarmsPromt alarm = new LoggerAlarmsPromt();
 
-                                    alarm.Serial = response3.NodeSerialID;
-                                    alarm.DongleTime = response3.ReportTime;
+                                    alarm.Serial = report.NodeSerialID;
+                                    alarm.DongleTime = report.ReportTime;
 
                                     alarm.Data = new RFSerialNumberReportData();
                                     alarm.Data.Domain = 0;
-                                    alarm.Data.AlarmSrc = response3.AlarmSrc;
-                                    alarm.Data.AlarmFlags = response3.AlarmFlags;
+                                    alarm.Data.AlarmSrc = report.AlarmSrc;
+                                    alarm.Data.AlarmFlags = report.AlarmFlags;
                                     alarm.Data.Report_Description = new ReportDescription();
 
-                                    alarm.Data.Report_Description.SNS1_PRESENT = (((int)response3.Sensor1Type) != 0);
-                                    alarm.Data.Report_Description.SNS2_PRESENT = (((int)response3.Sensor2Type) != 0);
-                                    alarm.Data.Report_Description.SNS3_PRESENT = (((int)response3.Sensor3Type) != 0);
+                                    alarm.Data.Report_Description.SNS1_PRESENT = (((int)report.Sensor1Type) != 0);
+                                    alarm.Data.Report_Description.SNS2_PRESENT = (((int)report.Sensor2Type) != 0);
+                                    alarm.Data.Report_Description.SNS3_PRESENT = (((int)report.Sensor3Type) != 0);
 
 
                                     // The prompt bytes are followed by one description for each
@@ -1233,25 +1233,25 @@ namespace USBGatewayFactory
                                     if (alarm.Data.Report_Description.SNS1_PRESENT)
                                     {
                                         RSSDescription d = new RSSDescription();
-                                        d.Type = response3.Sensor1Type;
-                                        d.Format = response3.Sensor1Format;
-                                        d.Value = response3.Sensor1Value;
+                                        d.Type = report.Sensor1Type;
+                                        d.Format = report.Sensor1Format;
+                                        d.Value = report.Sensor1Value;
                                         alarmBytes.AddRange(d.ToBytes());
                                     }
                                     if (alarm.Data.Report_Description.SNS2_PRESENT)
                                     {
                                         RSSDescription d = new RSSDescription();
-                                        d.Type = response3.Sensor2Type;
-                                        d.Format = response3.Sensor2Format;
-                                        d.Value = response3.Sensor2Value;
+                                        d.Type = report.Sensor2Type;
+                                        d.Format = report.Sensor2Format;
+                                        d.Value = report.Sensor2Value;
                                         alarmBytes.AddRange(d.ToBytes());
                                     }
                                     if (alarm.Data.Report_Description.SNS3_PRESENT)
                                     {
                                         RSSDescription d = new RSSDescription();
-                                        d.Type = response3.Sensor3Type;
-                                        d.Format = response3.Sensor3Format;
-                                        d.Value = response3.Sensor3Value;
+                                        d.Type = report.Sensor3Type;
+                                        d.Format = report.Sensor3Format;
+                                        d.Value = report.Sensor3Value;
                                         alarmBytes.AddRange(d.ToBytes());
                                     }
 
@@ -1299,7 +1299,7 @@ namespace USBGatewayFactory
                         {
                             // The alarm-clear prompt is produced only when the state reply reports
                             // pending alarms.
-                            if (response2.AlarmsCount > 0)
+                            if (scriptState.AlarmsCount > 0)
                             {
                                 LoggerAlarmsResponse loggerAlarms = sendMessage(new LoggerAlarmsRequest());
                                 if (loggerAlarms != null)
