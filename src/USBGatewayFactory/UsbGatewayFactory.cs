@@ -206,12 +206,12 @@ namespace USBGatewayFactory
         public void wakeUpNode(ref RFRange TxPower, uint nodeSerialId, AccessOption access) {
             try
             {
-                NakidkaRequest request1 = new NakidkaRequest();
-                request1.NodeSerialID = nodeSerialId;
-                request1.Group = 0;
-                request1.PrescriptParam = 0;
-                request1.PrescriptCommand = PrescriptCommand.Sleep;
-                sendMessage(request1);
+                NakidkaRequest sleepRequest = new NakidkaRequest();
+                sleepRequest.NodeSerialID = nodeSerialId;
+                sleepRequest.Group = 0;
+                sleepRequest.PrescriptParam = 0;
+                sleepRequest.PrescriptCommand = PrescriptCommand.Sleep;
+                sendMessage(sleepRequest);
             }
             catch (Exception) { }
 
@@ -1531,13 +1531,13 @@ namespace USBGatewayFactory
                     else if (request.BatchNumber == 5 || request.BatchNumber == 6)
                     {
                         
-                        StartLoggerBatchRequest request2 = (StartLoggerBatchRequest)BinarySerializer.fromStream(typeof(StartLoggerBatchRequest), decodedMessage.ToArray(), 1);
+                        StartLoggerBatchRequest batch = (StartLoggerBatchRequest)BinarySerializer.fromStream(typeof(StartLoggerBatchRequest), decodedMessage.ToArray(), 1);
 
                         #region set current system date/time every time after software specific operation.
                         ClassesUsb.WriteNodeTime.Send(this, access, 
                             ref TxPower, 
                             request.NodeSerialID, 
-                            request2.NewDateTime);
+                            batch.NewDateTime);
                         #endregion
 
                         #region Set up logging parameters
@@ -1545,20 +1545,20 @@ namespace USBGatewayFactory
                             ref TxPower,
                             request.NodeSerialID, 
                             new RFNodeRunMissionInfoParams() { 
-                                MissionTimeStamp = request2.MissionTimeStamp, 
-                                Sensor1MeasurementPeriod = request2.Sensor1Interval,
-                                Sensor2MeasurementPeriod = request2.Sensor2Interval,
-                                Sensor3MeasurementPeriod = request2.Sensor3Interval,
+                                MissionTimeStamp = batch.MissionTimeStamp, 
+                                Sensor1MeasurementPeriod = batch.Sensor1Interval,
+                                Sensor2MeasurementPeriod = batch.Sensor2Interval,
+                                Sensor3MeasurementPeriod = batch.Sensor3Interval,
                                 isWrapAroundEnabled = (IsWrapAround)((request.BatchNumber == 5)?1:0 )
                             });
                         #endregion
 
                         #region Set comment
                         ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, UsbDataPages.LogComments,
-                            request2.MissionComment);
+                            batch.MissionComment);
 
                         ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, UsbDataPages.DeviceLocation,
-                            request2.Location);
+                            batch.Location);
                         #endregion
 
                         #region run script
@@ -1574,9 +1574,9 @@ namespace USBGatewayFactory
                     #region assign location request
                     else if (request.BatchNumber == 7)
                     {
-                        AssingeLocationBatchRequest request2 = (AssingeLocationBatchRequest)BinarySerializer.fromStream(typeof(AssingeLocationBatchRequest), decodedMessage.ToArray(), 1);
+                        AssingeLocationBatchRequest batch = (AssingeLocationBatchRequest)BinarySerializer.fromStream(typeof(AssingeLocationBatchRequest), decodedMessage.ToArray(), 1);
 
-                        WriteDeviceLocation.Send(this, access, ref TxPower, request.NodeSerialID, request2.Task);
+                        WriteDeviceLocation.Send(this, access, ref TxPower, request.NodeSerialID, batch.Task);
 
                         NakidkaRequest.Send(this, access, ref TxPower, request.NodeSerialID, ClassesUsb.PrescriptCommand.ClearAlarms, 3);
                     }
@@ -1584,16 +1584,16 @@ namespace USBGatewayFactory
                     #region rf report request
                     else if (request.BatchNumber == 8)
                     {
-                        RFReportRequest request2 = (RFReportRequest)BinarySerializer.fromStream(typeof(RFReportRequest), decodedMessage.ToArray(), 1);
+                        RFReportRequest batch = (RFReportRequest)BinarySerializer.fromStream(typeof(RFReportRequest), decodedMessage.ToArray(), 1);
                         
-                        NakidkaRequest.Send(this, access, ref TxPower, request.NodeSerialID, PrescriptCommand.RFReport, (byte)request2.ReportTask);
-                        NakidkaRequest.Send(this, access, ref TxPower, request.NodeSerialID, PrescriptCommand.RFDatalogReport, request2.DatalogTask);
+                        NakidkaRequest.Send(this, access, ref TxPower, request.NodeSerialID, PrescriptCommand.RFReport, (byte)batch.ReportTask);
+                        NakidkaRequest.Send(this, access, ref TxPower, request.NodeSerialID, PrescriptCommand.RFDatalogReport, batch.DatalogTask);
                     }
                     #endregion
 
                     else if (request.BatchNumber == 9)
                     {
-                        ReadSecurityBatchRequest request2 = (ReadSecurityBatchRequest)BinarySerializer.fromStream(typeof(ReadSecurityBatchRequest), decodedMessage.ToArray(), 1);
+                        ReadSecurityBatchRequest batch = (ReadSecurityBatchRequest)BinarySerializer.fromStream(typeof(ReadSecurityBatchRequest), decodedMessage.ToArray(), 1);
                         value_collection.Add(ReplyDescriptor.FLD_DOMAIN_AR_BASE, readPermission(access, ref TxPower, request.NodeSerialID, RegId.RD_DOMAIN_AR, 0));
                         // The domain access rights are read twice, with password 0 and with
                         // 0xFFFFFFFF. The two results fill the base and alien fields.
@@ -1627,76 +1627,76 @@ namespace USBGatewayFactory
 
                     else if (request.BatchNumber == 10)
                     {
-                        WriteSecurityBatchRequest request2 = (WriteSecurityBatchRequest)BinarySerializer.fromStream(typeof(WriteSecurityBatchRequest), decodedMessage.ToArray(), 1);
+                        WriteSecurityBatchRequest batch = (WriteSecurityBatchRequest)BinarySerializer.fromStream(typeof(WriteSecurityBatchRequest), decodedMessage.ToArray(), 1);
                         TempReport.API.Permissions myAccessR = readPermission(access, ref TxPower, request.NodeSerialID, RegId.RD_DOMAIN_AR, 0);
 
                         // Mask bits: 1 writes the domain, 2 the domain rights, 4 the alien rights,
                         // and 16, 32, 64 and 128 write passwords 0 to 3 together with their
                         // comment pages. Bit 8 is not tested.
-                        if ((request2.Mask & 1) != 0)
+                        if ((batch.Mask & 1) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                                         RegId.WR_DOMAIN,
-                                                        request2.Domain,
+                                                        batch.Domain,
                                                         TempReport.API.Permissions.NoAccess);
                         }
-                        if ((request2.Mask & 2) != 0)
+                        if ((batch.Mask & 2) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                                         RegId.WR_DOMAIN_AR,
                                                         0,
-                                                        request2.DomainAccessRights);
+                                                        batch.DomainAccessRights);
                         }
-                        if ((request2.Mask & 4) != 0)
+                        if ((batch.Mask & 4) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                                         RegId.WR_ALIEN_AR,
                                                         0,
-                                                        request2.AlienDomainAccessRights);
+                                                        batch.AlienDomainAccessRights);
                         }
-                        if ((request2.Mask & 16) != 0)
+                        if ((batch.Mask & 16) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                 RegId.WR_PASS_0,
-                                request2.Password0,
-                                request2.Password0AccessRights);
+                                batch.Password0,
+                                batch.Password0AccessRights);
 
                             ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, 
                                 UsbDataPages.Password0Comment,
-                                request2.Password0Comment);
+                                batch.Password0Comment);
                         }
-                        if ((request2.Mask & 32) != 0)
+                        if ((batch.Mask & 32) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                 RegId.WR_PASS_1,
-                                request2.Password1,
-                                request2.Password1AccessRights);
+                                batch.Password1,
+                                batch.Password1AccessRights);
 
                             ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, 
                                 UsbDataPages.Password1Comment,
-                                request2.Password1Comment);
+                                batch.Password1Comment);
                         }
-                        if ((request2.Mask & 64) != 0)
+                        if ((batch.Mask & 64) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                 RegId.WR_PASS_2,
-                                request2.Password2,
-                                request2.Password2AccessRights);
+                                batch.Password2,
+                                batch.Password2AccessRights);
 
                             ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, 
                                 UsbDataPages.Password2Comment,
-                                request2.Password2Comment);
+                                batch.Password2Comment);
                         }
-                        if ((request2.Mask & 128) != 0)
+                        if ((batch.Mask & 128) != 0)
                         {
                             ClassesUsb.ReadSingleRegister.Send(this, access, ref TxPower, request.NodeSerialID,
                                 RegId.WR_PASS_3,
-                                request2.Password3,
-                                request2.Password3AccessRights);
+                                batch.Password3,
+                                batch.Password3AccessRights);
 
                             ClassesUsb.WriteLoggerInfoPage.Send(this, access, ref TxPower, request.NodeSerialID, 
                                 UsbDataPages.Password3Comment,
-                                request2.Password3Comment);
+                                batch.Password3Comment);
                         }
 
                         // After security writes the logger gets a sleep command with parameter 1.
